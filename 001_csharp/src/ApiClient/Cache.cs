@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+
+namespace Keysight.N8844A
+{
+    class Cache
+    {
+        private Dictionary<String, int> _namesToIds = new Dictionary<String, int>();
+        private Dictionary<int, String> _idsToNames = new Dictionary<int, String>();
+
+		private int idCounter = 1;
+
+        public String GetNameFromId(int id)
+        {
+            var name = (String)null;
+            if (_idsToNames.TryGetValue(id, out name))
+            {
+                return name;
+            }
+            return null;
+        }
+
+        public int GetIdFromName(String name)
+        {
+            var id = -1;
+            if (_namesToIds.TryGetValue(name.ToLower(), out id))
+            {
+                return id;
+            }
+            return -1;
+
+        }
+
+        public void Add(String name)
+        {
+            var lowerCaseName = name.ToLower();
+            if (_namesToIds.ContainsKey(lowerCaseName))
+            {
+                return;
+            }
+
+            var id = idCounter++;
+            _idsToNames[id] = lowerCaseName;
+            _namesToIds[lowerCaseName] = id;
+        }
+    }
+}
