@@ -18,26 +18,26 @@ namespace Keysight.N8844A
 
         public Task<List<LegacyAttachment>> GetAttachmentsAsync(int measurementId, CancellationToken? cancellationToken = null)
         {
-            var path = "api/attachments/" + measurementId + "/info-list";
+            var path = "attachments/" + measurementId + "/info-list";
             return BasicGet<List<LegacyAttachment>>(path, cancellationToken);
         }
 
         public Task<UrlFavorites> GetFavoriteUrl(long id, CancellationToken? cancellationToken = null)
         {
-            var path = "api/url-favorites/" + (int)id;
+            var path = "url-favorites/" + (int)id;
             return BasicGet<UrlFavorites>(path, cancellationToken);
         }
 
         public Task<UrlFavorites> AddAnUrl(UrlFavorites urlFavorite, CancellationToken? cancellationToken = null)
         {
-            var path = "api/url-favorites";
+            var path = "url-favorites";
             return BasicPost<UrlFavorites>(path, cancellationToken, urlFavorite);
         }
 
         public Task<ObservableCollection<Dictionary<string, ObservableCollection<MeasurementDefinitionWithId>>>> GetGroupedMeasurementDefinitionsAsync(
             int datasetId, CancellationToken? cancellationToken = null)
         {
-            var path = "api/datasets/" + datasetId + "/measurement-definitions/group";
+            var path = "datasets/" + datasetId + "/measurement-definitions/group";
             return BasicGet<ObservableCollection<Dictionary<string, ObservableCollection<MeasurementDefinitionWithId>>>>(path, cancellationToken);
         }
 
@@ -45,44 +45,44 @@ namespace Keysight.N8844A
         public Task<Dataset> ImportDatasetAsync(
         PortableDataset portableDataset, CancellationToken? cancellationToken = null)
         {
-            var path = "api/datasets/portable";
+            var path = "datasets/portable";
             return BasicPost<Dataset>(path, cancellationToken, portableDataset);
         }
 
         public Task MergeDatasetsAsync(DatasetMergePair datasetMergePair, CancellationToken? cancellationToken = null)
         {
-            var path = "api/datasets/merge";
+            var path = "datasets/merge";
             return EmptyPost(path, cancellationToken, datasetMergePair);
         }
 
         public Task<PortableDataset> ExportDatasetAsync(
             long datasetId, CancellationToken? cancellationToken = null)
         {
-            var path = "api/datasets/portable/" + datasetId;
+            var path = "datasets/portable/" + datasetId;
             return BasicGet<PortableDataset>(path, cancellationToken);
         }
 
         public Task<ObservableCollection<MeasurementWithId>> GetAllMeasurementsAsync(int datasetId, CancellationToken? cancellationToken = null)
         {
-            var path = "api/datasets/" + datasetId + "/measurements";
+            var path = "datasets/" + datasetId + "/measurements";
             return BasicGet<ObservableCollection<MeasurementWithId>>(path, cancellationToken);
         }
 
         public Task<ObservableCollection<LegacyAttachment>> GetAllAttachments(CancellationToken? cancellationToken = null)
         {
-            var path = "api/attachments/all-info";
+            var path = "attachments/all-info";
             return BasicGet<ObservableCollection<LegacyAttachment>>(path, cancellationToken);
         }
 
         public Task DetachAllAttachmentsFromAMeasurement(int measurementId, CancellationToken? cancellationToken = null)
         {
-            var path = "api/attachments/" + measurementId + "/detach";
+            var path = "attachments/" + measurementId + "/detach";
             return EmptyDelete(path, cancellationToken);
         }
 
         public Task DeleteAttachmentAsync(int attachmentId, CancellationToken? cancellationToken = null)
         {
-            var path = "api/attachments/" + attachmentId + "/delete";
+            var path = "attachments/" + attachmentId + "/delete";
             return EmptyDelete(path, cancellationToken);
         }
 
