@@ -13,8 +13,11 @@ namespace Examples
                 case "repository" when args.Length > 1:
                     await RepositoryExample.Run(args[1]);
                     return 0;
+                case "ipc":
+                    await IpcExample.Run();
+                    return 0;
                 default:
-                    Console.Error.WriteLine("usage: Examples repository <baseUrl>");
+                    Console.Error.WriteLine("usage: Examples repository <baseUrl> | ipc");
                     return 2;
             }
         }
