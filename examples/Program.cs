@@ -13,11 +13,14 @@ namespace Examples
                 case "repository" when args.Length > 1:
                     await RepositoryExample.Run(args[1]);
                     return 0;
+                case "waveform" when args.Length > 1:
+                    WaveformExample.Run(args[1]);
+                    return 0;
                 case "ipc":
                     await IpcExample.Run();
                     return 0;
                 default:
-                    Console.Error.WriteLine("usage: Examples repository <baseUrl> | ipc");
+                    Console.Error.WriteLine("usage: Examples repository <baseUrl> | waveform <file.h5> | ipc");
                     return 2;
             }
         }

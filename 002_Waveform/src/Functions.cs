@@ -331,7 +331,7 @@ namespace HDF5RWLibrary
             {
                 str_val = new byte[15];
                 H5T.setSize(AttributeTypeId, 40);
-                str_val = System.Text.Encoding.ASCII.GetBytes(Value);
+                str_val = System.Text.Encoding.ASCII.GetBytes(Value.PadRight(40, (char)0));
             }
 
             //Create a scalar attribute.
@@ -450,7 +450,7 @@ namespace HDF5RWLibrary
             {
                 str_val = new byte[15];
                 H5T.setSize(AttributeTypeId, 40);
-                str_val = System.Text.Encoding.ASCII.GetBytes(Value);
+                str_val = System.Text.Encoding.ASCII.GetBytes(Value.PadRight(40, (char)0));
             }
 
             //Create a scalar attribute.

@@ -1,0 +1,10 @@
+namespace Logger
+{
+    /// <summary>
+    /// Kinds of log entries.
+    /// </summary>
+    public enum LogType
+    {
+        INFOR
+    }
+}
