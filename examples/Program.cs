@@ -16,11 +16,14 @@ namespace Examples
                 case "waveform" when args.Length > 1:
                     WaveformExample.Run(args[1]);
                     return 0;
+                case "flexlm":
+                    FlexLMExample.Run();
+                    return 0;
                 case "ipc":
                     await IpcExample.Run();
                     return 0;
                 default:
-                    Console.Error.WriteLine("usage: Examples repository <baseUrl> | waveform <file.h5> | ipc");
+                    Console.Error.WriteLine("usage: Examples repository <baseUrl> | waveform <file.h5> | flexlm | ipc");
                     return 2;
             }
         }

@@ -91,6 +91,19 @@ namespace Keysight.Ccl.Licensing
 
             public unsafe lc_handle_PTR attributeSet;
 
+            /// <summary>Creates a FlexLM job that looks for licences in the given path.</summary>
+            public unsafe FlexJob(string licensePath)
+            {
+                if (FLEXLM.lc_new_job(out jobHandle) != (int)FLEXLM.LicenseStatus.SUCCESS)
+                {
+                    ThrowFlexError("lc_new_job", null);
+                }
+                fixed (byte* name = System.Text.Encoding.ASCII.GetBytes("LM_A_LICENSE_DEFAULT\0"), path = System.Text.Encoding.UTF8.GetBytes(licensePath + "\0"))
+                {
+                    FlexSetAttr(FLEXLM.LM_A_LICENSE_DEFAULT, (sbyte*)name, (sbyte*)path, true);
+                }
+            }
+
             private void Free()
             {
                 CleanUp();
