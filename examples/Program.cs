@@ -16,6 +16,9 @@ namespace Examples
                 case "waveform" when args.Length > 1:
                     WaveformExample.Run(args[1]);
                     return 0;
+                case "device":
+                    DeviceExample.Run();
+                    return 0;
                 case "flexlm":
                     FlexLMExample.Run();
                     return 0;
@@ -23,7 +26,7 @@ namespace Examples
                     await IpcExample.Run();
                     return 0;
                 default:
-                    Console.Error.WriteLine("usage: Examples repository <baseUrl> | waveform <file.h5> | flexlm | ipc");
+                    Console.Error.WriteLine("usage: Examples repository <baseUrl> | waveform <file.h5> | device | flexlm | ipc");
                     return 2;
             }
         }

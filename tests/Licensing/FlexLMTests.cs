@@ -7,7 +7,6 @@ using System.Threading;
 using LicenseProvider::Keysight.Ccl.Licensing;
 using LicenseProvider::Keysight.Ccl.Licensing.Api.Full;
 using Xunit;
-using MonitorLock = LicenseProvider::MonitorLock;
 
 namespace Tests.Licensing
 {
@@ -68,7 +67,7 @@ namespace Tests.Licensing
         public void MonitorLockWaitsForAnotherHolderAndTimesOut()
         {
             var target = new object();
-            var contender = new MonitorLock(target);
+            var contender = new LicenseProvider::MonitorLock(target);
             contender.Release();
             Assert.Null(contender.StatusText());
 
@@ -76,7 +75,7 @@ namespace Tests.Licensing
             using var release = new ManualResetEventSlim();
             var holder = new Thread(() =>
             {
-                using (new MonitorLock(target))
+                using (new LicenseProvider::MonitorLock(target))
                 {
                     locked.Set();
                     release.Wait();

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Keysight.Ccl.Licensing.Api.Device;
+
+/// <summary>
+/// The backend of a device client: talks to the device through its handle.
+/// </summary>
+internal class bn
+{
+    private readonly IDeviceHandle handle;
+    private DeviceIdentifiers identifiers;
+    private DeviceCapabilities capabilities;
+
+    internal bn(IDeviceHandle handle)
+    {
+        this.handle = handle;
+    }
+
+    internal IDeviceHandle a()
+    {
+        return handle;
+    }
+
+    /// <summary>The identifiers last read from the device, or null.</summary>
+    internal DeviceIdentifiers f()
+    {
+        return identifiers;
+    }
+
+    /// <summary>Reads the identifiers from the device, signed with the nonce when one is given.</summary>
+    internal DeviceIdentifiers a(byte[] nonce)
+    {
+        identifiers = handle.GetIdentifiers(nonce);
+        return identifiers;
+    }
+
+    internal DeviceCapabilities c()
+    {
+        return capabilities ?? (capabilities = handle.GetCapabilities());
+    }
+
+    /// <summary>Whether a license request can be made: the device's identifiers are known.</summary>
+    internal bool d()
+    {
+        return identifiers != null;
+    }
+
+    /// <summary>The license request: the binding a license for this device carries.</summary>
+    internal string j()
+    {
+        return string.Format("HOSTID=\"DI=0 DV=HMS DH={0} DM={1} DS={2}\"",
+            identifiers.HardwareIdentifier, identifiers.AssetIdentifier.ModelNumber, identifiers.AssetIdentifier.SerialNumber);
+    }
+
+    private IEnumerable<bq> InstalledFeatures()
+    {
+        return handle.GetInstalledFeatures().SelectMany(text => new bt(text).d());
+    }
+
+    /// <summary>
+    /// The installed features that are valid on this device ("name version"): signed, bound to it, not expired,
+    /// and at least the given version.
+    /// </summary>
+    internal IReadOnlyCollection<string> b(string version)
+    {
+        return InstalledFeatures()
+            .Where(f => LicenseFile.ValidateFeature(f, new System.Collections.Specialized.StringDictionary(), identifiers) == DeviceLicenseInstallationStatus.Ok)
+            .Where(f => !f.IsExpired(DateTime.Today) && (version == null || f.VersionAsDouble >= bq.ParseVersion(version)))
+            .Select(f => f.Name + " " + f.Version)
+            .ToList();
+    }
+
+    /// <summary>Installs each feature of the license on the device.</summary>
+    internal void a(bt license)
+    {
+        foreach (bq feature in license.d())
+        {
+            handle.InstallFeature(feature.Text);
+        }
+    }
+
+    /// <summary>Removes the versions of the feature below the minimum version to keep (all of them without one).</summary>
+    internal string a(string feature, string minimumVersionToKeep)
+    {
+        List<bq> removed = InstalledFeatures()
+            .Where(f => f.Name == feature && (string.IsNullOrEmpty(minimumVersionToKeep) || f.VersionAsDouble < bq.ParseVersion(minimumVersionToKeep)))
+            .ToList();
+        foreach (bq f in removed)
+        {
+            handle.RemoveFeature(f.Text);
+        }
+        return removed.Count == 0
+            ? string.Format("No installed version of {0} was removed.", feature)
+            : string.Format("Removed {0} version {1}.", feature, string.Join(", ", removed.Select(f => f.Version)));
+    }
+
+    /// <summary>The device transports found among the loaded assemblies; the path of each assembly that provides one is reported.</summary>
+    internal static ICollection<IDeviceIO> a(Action<string> loadBackOutPath)
+    {
+        List<IDeviceIO> result = new List<IDeviceIO>();
+        foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies().Where(x => !x.IsDynamic))
+        {
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                types = e.Types.Where(t => t != null).ToArray();
+            }
+            List<Type> transports = types.Where(t => typeof(IDeviceIO).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null).ToList();
+            if (transports.Count > 0)
+            {
+                loadBackOutPath?.Invoke(assembly.Location);
+                result.AddRange(transports.Select(t => (IDeviceIO)Activator.CreateInstance(t)));
+            }
+        }
+        return result;
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+
+/// <summary>
+/// License text parsed into its FEATURE and INCREMENT lines; a line ending in '\' continues on the next.
+/// </summary>
+internal class bt
+{
+    private static readonly Regex continuation = new Regex(@"\\[ \t]*\r?\n");
+    private static readonly Regex featureLine = new Regex(@"^(FEATURE|INCREMENT)\s", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+    private readonly List<bq> features = new List<bq>();
+
+    internal bt(string text)
+    {
+        if (text == null)
+        {
+            throw new ArgumentNullException("text");
+        }
+
+        foreach (string line in continuation.Replace(text, " ").Split('\n'))
+        {
+            string trimmed = line.Trim();
+            if (featureLine.IsMatch(trimmed))
+            {
+                features.Add(new bq(trimmed));
+            }
+        }
+    }
+
+    /// <summary>The features of the license.</summary>
+    internal IReadOnlyCollection<bq> d()
+    {
+        return features;
+    }
+}
