@@ -61,6 +61,7 @@ namespace Keysight.Ccl.Licensing.Api.Device
             DeviceClient refused = deviceClients.FirstOrDefault(c => licenseFile.GetStatusFor(c) != DeviceLicenseInstallationStatus.Ok);
             if (refused != null)
             {
+                // Throws with that device's status before any device is changed.
                 refused.Install(licenseFile);
             }
             foreach (DeviceClient client in deviceClients)

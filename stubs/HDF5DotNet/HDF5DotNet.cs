@@ -71,6 +71,7 @@ namespace HDF5DotNet
     internal static class Native
     {
         internal const string Library = "libhdf5_serial.so.103";
+        private static readonly IntPtr handle = NativeLibrary.Load(Library);
 
         /// <summary>Returns the id when it is not negative, else throws the call's exception.</summary>
         internal static long Check(long result, string call, Func<string, H5Exception> exception = null)
@@ -86,7 +87,7 @@ namespace HDF5DotNet
         internal static long Global(string name)
         {
             H5.H5open();
-            return Marshal.ReadInt64(NativeLibrary.GetExport(NativeLibrary.Load(Library), name));
+            return Marshal.ReadInt64(NativeLibrary.GetExport(handle, name));
         }
 
         internal static int WithBuffer<T>(H5Array<T> buffer, Func<IntPtr, int> call)
