@@ -19,10 +19,9 @@ namespace Examples
             using (var client = new DeviceClient(instrument, ""))
             {
                 client.Install(License("N9010B-B25", "1.0", "MY56070001") + License("N9010B-B40", "2.0", "MY56070001"), "N9010B.lic");
-                Console.WriteLine("installed: " + string.Join(" | ", instrument.GetInstalledFeatures()).Replace("\t", " "));
-                Console.WriteLine("valid features: " + string.Join(", ", client.GetValidFeatures(null)));
+                Console.WriteLine("installed: " + string.Join(" | ", client.Handle.GetInstalledFeatures()).Replace("\t", " "));
                 Console.WriteLine("remove: " + client.RemoveFeature("N9010B-B25", "2.0"));
-                Console.WriteLine("valid features now: " + string.Join(", ", client.GetValidFeatures(null)));
+                Console.WriteLine("installed now: " + string.Join(" | ", client.Handle.GetInstalledFeatures()).Replace("\t", " "));
                 try
                 {
                     client.Install(License("N9010B-B25", "1.0", "MY00000000"), "other.lic");

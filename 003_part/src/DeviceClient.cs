@@ -35,7 +35,7 @@ namespace Keysight.Ccl.Licensing.Api.Device
         /// Returns the installed license features ("name version") that are valid on the device, of at least the given version.
         /// </summary>
         /// <param name="version">The lowest version to return, or null for all.</param>
-        public IReadOnlyCollection<string> GetValidFeatures(string version)
+        internal IReadOnlyCollection<string> GetValidFeatures(string version)
         {
             return backend.b(version);
         }

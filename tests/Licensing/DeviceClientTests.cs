@@ -103,9 +103,20 @@ namespace Tests.Licensing
         private sealed class ForgingDevice : IDeviceHandle
         {
             private readonly StandInInstrument _real = new StandInInstrument("N9010B", "MY56070001", 1);
+            private readonly bool _replay;
+            private DeviceIdentifiers _signedBefore;
+
+            public ForgingDevice(bool replay = false)
+            {
+                _replay = replay;
+            }
 
             public DeviceIdentifiers GetIdentifiers(byte[] nonce)
             {
+                if (_replay)
+                {
+                    return _signedBefore ??= _real.GetIdentifiers(nonce);
+                }
                 var identifiers = _real.GetIdentifiers(nonce);
                 identifiers.AssetIdentifier.SerialNumber = "MY99999999";
                 return identifiers;
@@ -125,6 +136,11 @@ namespace Tests.Licensing
         {
             var error = Assert.Throws<SecurityException>(() => new DeviceClient(new ForgingDevice(), ""));
             Assert.Contains("does not verify", error.Message);
+
+            var replaying = new ForgingDevice(replay: true);
+            new DeviceClient(replaying, "").Dispose();
+            var replayed = Assert.Throws<SecurityException>(() => new DeviceClient(replaying, ""));
+            Assert.Contains("does not verify", replayed.Message);
         }
     }
 }

@@ -99,6 +99,16 @@ namespace Tests.Repository
 
             var metadata = await (await new AuthClient(_server.BaseUrl).CreateDataframeDbClient()).GetDatasetMetadataAsync(name);
             Assert.Contains(metadata.FieldDefinitions, f => f.Name == "Power:Output%20power" && f.Configuration["referenceInformation"].Value<string>() == Uri.EscapeDataString("IEEE 802.3: clause 52"));
+
+            var grouped = new LegacyUploadRequest { DatasetName = NewName() };
+            foreach (var group in new[] { "Ch1", "Ch2" })
+            {
+                grouped.MeasurementDefinitions.Add(new MeasurementDefinition { Group = group, Name = "Vpp" });
+                grouped.PropertyDefinitions.Add(new PropertyDefinition { Group = group, Name = "Probe" });
+            }
+            var groupedId = (await client.CreateUpdateDatasetAsync(grouped)).Dataset.Id;
+            Assert.Equal("Ch2", (await client.GetMeasurementDefinitionByNameAsync(groupedId, "vpp", "CH2")).Group);
+            Assert.Equal("Ch2", (await client.GetPropertyDefinitionByNameAsync(groupedId, "Probe", "Ch2")).Group);
         }
 
         [Fact]

@@ -271,7 +271,7 @@ namespace Keysight.N8844A
         public async Task<MeasurementDefinitionWithId> GetMeasurementDefinitionByNameAsync(int datasetId, string measurementDefinitionName, string? measurementDefinitionGroup = null, CancellationToken? cancellationToken = null)
         {
             var definitions = await GetMeasurementDefinitionsAsync(datasetId, cancellationToken);
-            return definitions.FirstOrDefault(md => md.Name.ToLower() == measurementDefinitionName.ToLower());
+            return definitions.FirstOrDefault(md => md.Name.ToLower() == measurementDefinitionName.ToLower() && (measurementDefinitionGroup == null || md.Group?.ToLower() == measurementDefinitionGroup.ToLower()));
         }
 
 
@@ -311,7 +311,7 @@ namespace Keysight.N8844A
         public async Task<PropertyDefinitionWithId> GetPropertyDefinitionByNameAsync(int datasetId, string propertyDefinitionName, string? propertyDefinitionGroup = null, CancellationToken? cancellationToken = null)
         {
             var definitions = await GetPropertyDefinitionsAsync(datasetId, cancellationToken);
-            return definitions.FirstOrDefault(md => md.Name.ToLower() == propertyDefinitionName.ToLower());
+            return definitions.FirstOrDefault(md => md.Name.ToLower() == propertyDefinitionName.ToLower() && (propertyDefinitionGroup == null || md.Group?.ToLower() == propertyDefinitionGroup.ToLower()));
         }
 
 
