@@ -53,6 +53,8 @@ namespace Tests.Repository
             var eye = EyeMeasurement.FromJObject(new EyeMeasurement { Width = 2, Height = 1, Histogram = new List<byte> { 3, 4 } }.ToJObject());
             Assert.Equal(new byte[] { 3, 4 }, eye.Histogram);
             Assert.Equal(1.5, DoubleFieldValue.FromJToken(new DoubleFieldValue(1.5).ToJToken()).ToJToken().Value<double>());
+            var bounds = GlobalEyeSummary.FromJObject(JObject.Parse("{width: 2, height: 1, xMin: -0.25, yMin: -1.5, xRange: 0.5, yRange: 3.25}"));
+            Assert.Equal((-0.25, -1.5, 0.5, 3.25), (bounds.XMin, bounds.YMin, bounds.XRange, bounds.YRange));
         }
 
         [Fact]

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using CygnetPerformanceTests;
 using Keysight.Client;
@@ -71,6 +73,27 @@ namespace Tests.Repository
             Assert.Equal(await client.GetVersionAsync(), capabilities.Version);
             Assert.True(capabilities.CanHandleMeasurementType("Waveform"));
             Assert.False(capabilities.CanHandleMeasurementType("table"));
+
+            // A caller that blocks on the task from a context that never runs posted continuations must not hang.
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new UnpumpedContext());
+            try
+            {
+                var created = new AuthClient(_server.BaseUrl).CreateMeasurementRepositoryClientAsync();
+                Assert.True(created.Wait(TimeSpan.FromSeconds(10)));
+                Assert.True(created.Result.GetMeasurementRepositoryCapabilities().Wait(TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        private sealed class UnpumpedContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
+            }
         }
 
         [Fact]
@@ -100,13 +123,14 @@ namespace Tests.Repository
             var metadata = await (await new AuthClient(_server.BaseUrl).CreateDataframeDbClient()).GetDatasetMetadataAsync(name);
             Assert.Contains(metadata.FieldDefinitions, f => f.Name == "Power:Output%20power" && f.Configuration["referenceInformation"].Value<string>() == Uri.EscapeDataString("IEEE 802.3: clause 52"));
 
-            var grouped = new LegacyUploadRequest { DatasetName = NewName() };
+            var grouped = new UploadRequestBuilder(NewName());
             foreach (var group in new[] { "Ch1", "Ch2" })
             {
-                grouped.MeasurementDefinitions.Add(new MeasurementDefinition { Group = group, Name = "Vpp" });
-                grouped.PropertyDefinitions.Add(new PropertyDefinition { Group = group, Name = "Probe" });
+                grouped.RecordScalarMeasurement(group, "Vpp", null, null, "V", 1.5);
+                grouped.RecordTextProperty(group, "Probe", "P" + group);
             }
-            var groupedId = (await client.CreateUpdateDatasetAsync(grouped)).Dataset.Id;
+            Assert.Throws<ArgumentException>(() => grouped.RecordIntegerProperty("Ch2", "Probe", 1));
+            var groupedId = (await client.CreateUpdateDatasetAsync(grouped.Build())).Dataset.Id;
             Assert.Equal("Ch2", (await client.GetMeasurementDefinitionByNameAsync(groupedId, "vpp", "CH2")).Group);
             Assert.Equal("Ch2", (await client.GetPropertyDefinitionByNameAsync(groupedId, "Probe", "Ch2")).Group);
         }
@@ -208,9 +232,43 @@ namespace Tests.Repository
         [Fact]
         public async Task AttachmentsClientUploadsAStream()
         {
-            var record = await new AttachmentsClient(_server.BaseUrl).UploadAttachmentAsync(new MemoryStream(new byte[300]));
+            var client = new TrackedAttachmentsClient(_server.BaseUrl);
+            var record = await client.UploadAttachmentAsync(new MemoryStream(new byte[300]));
             Assert.Equal(300, record.TotalBytes);
             Assert.True(record.Id > 0);
+            await client.UploadAttachmentAsync(new MemoryStream(new byte[1]));
+            Assert.Equal((2, 2), (client.Created, client.Disposed));
+        }
+
+        private sealed class TrackedAttachmentsClient : AttachmentsClient
+        {
+            public int Created, Disposed;
+
+            public TrackedAttachmentsClient(string baseUrl) : base(baseUrl)
+            {
+            }
+
+            protected override HttpClientHandler CreateHttpClientHandler()
+            {
+                Created++;
+                return new TrackedHandler(this);
+            }
+
+            private sealed class TrackedHandler : HttpClientHandler
+            {
+                private readonly TrackedAttachmentsClient _client;
+
+                public TrackedHandler(TrackedAttachmentsClient client)
+                {
+                    _client = client;
+                }
+
+                protected override void Dispose(bool disposing)
+                {
+                    _client.Disposed++;
+                    base.Dispose(disposing);
+                }
+            }
         }
     }
 }

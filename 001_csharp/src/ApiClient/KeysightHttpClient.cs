@@ -155,7 +155,7 @@ namespace Keysight.Client
         {
             var cancellationToken = cancellationTokenNullable ?? CancellationToken.None;
             string fullUrl = string.Format("{0}/{1}", BaseUrl, path);
-            var httpClient = CreateHttpClient();
+            using var httpClient = CreateHttpClient();
             var requestMessage = new HttpRequestMessage();
             PrepareRequest(requestMessage);
             requestMessage.Method = method;
@@ -198,13 +198,13 @@ namespace Keysight.Client
 
         private async Task<T> BasicSend<T>(string path, HttpMethod method, CancellationToken? cancellationToken, object entity)
         {
-            var response = await DoSend(path, method, cancellationToken, entity == null ? null : SerializeEntity(entity));
-            return await DeserializeResponse<T>(response);
+            using var response = await DoSend(path, method, cancellationToken, entity == null ? null : SerializeEntity(entity)).ConfigureAwait(ContinueOnCapturedContext);
+            return await DeserializeResponse<T>(response).ConfigureAwait(ContinueOnCapturedContext);
         }
 
         private async Task EmptySend(string path, HttpMethod method, CancellationToken? cancellationToken, object entity)
         {
-            var response = await DoSend(path, method, cancellationToken, entity == null ? null : SerializeEntity(entity));
+            using var response = await DoSend(path, method, cancellationToken, entity == null ? null : SerializeEntity(entity)).ConfigureAwait(ContinueOnCapturedContext);
             string body = await response.Content.ReadAsStringAsync().ConfigureAwait(ContinueOnCapturedContext);
             var statusCode = response.StatusCode;
             if (statusCode == HttpStatusCode.NoContent || statusCode == HttpStatusCode.OK)
@@ -223,8 +223,8 @@ namespace Keysight.Client
 
         private async Task<T> StreamSend<T>(string path, HttpMethod method, CancellationToken? cancellationTokenNullable, Stream stream)
         {
-            var response = await DoSend(path, method, cancellationTokenNullable, new StreamContent(stream));
-            return await DeserializeResponse<T>(response);
+            using var response = await DoSend(path, method, cancellationTokenNullable, new StreamContent(stream)).ConfigureAwait(ContinueOnCapturedContext);
+            return await DeserializeResponse<T>(response).ConfigureAwait(ContinueOnCapturedContext);
         }
 
         protected Task<T> BasicGet<T>(string path, CancellationToken? cancellationToken = null, object entity = null)
@@ -242,8 +242,8 @@ namespace Keysight.Client
             HttpContent content = new StreamContent(multipartStream);
             content.Headers.ContentType = new MediaTypeHeaderValue("multipart/mixed");
             content.Headers.ContentType.Parameters.Add(new NameValueHeaderValue("boundary", boundary));
-            var response = await DoSend(path, HttpMethod.Put, cancellationToken, content);
-            return await DeserializeResponse<T>(response);
+            using var response = await DoSend(path, HttpMethod.Put, cancellationToken, content).ConfigureAwait(ContinueOnCapturedContext);
+            return await DeserializeResponse<T>(response).ConfigureAwait(ContinueOnCapturedContext);
         }
 
         protected Task<T> BasicPost<T>(string path, CancellationToken? cancellationToken = null, object entity = null)

@@ -17,7 +17,7 @@ namespace Keysight.Kcs
 
         public async Task LoginAsync(string clientId, string clientSecret)
         {
-            var caps = await GetCapabilities();
+            var caps = await GetCapabilities().ConfigureAwait(ContinueOnCapturedContext);
             if (caps.RequiresAuthentication)
             {
                 throw new Exception("This version of the AuthClient does not support remote servers that require authentication");
@@ -27,13 +27,13 @@ namespace Keysight.Kcs
         [Obsolete]
         public async Task<MeasurementRepositoryClient> CreateMeasurementRepositoryClientAsync()
         {
-            await GetCapabilities();
+            await GetCapabilities().ConfigureAwait(ContinueOnCapturedContext);
             return new MeasurementRepositoryClient(BaseUrl, ProxyUrl);
         }
 
         public async Task<DataframeDbClient> CreateDataframeDbClient()
         {
-            await GetCapabilities();
+            await GetCapabilities().ConfigureAwait(ContinueOnCapturedContext);
             return new DataframeDbClient(BaseUrl, ProxyUrl);
         }
 
@@ -41,7 +41,7 @@ namespace Keysight.Kcs
         {
             if (_cachedCapabilities == null)
             {
-                var isCygnetBaseUrl = await IsBaseUrlACygnetUrl();
+                var isCygnetBaseUrl = await IsBaseUrlACygnetUrl().ConfigureAwait(ContinueOnCapturedContext);
                 if (isCygnetBaseUrl)
                 {
                     return new AuthCapabilities
@@ -60,7 +60,7 @@ namespace Keysight.Kcs
         {
             try
             {
-                await EmptyGet("api/configuration/version");
+                await EmptyGet("api/configuration/version").ConfigureAwait(ContinueOnCapturedContext);
                 return true;
             }
             catch

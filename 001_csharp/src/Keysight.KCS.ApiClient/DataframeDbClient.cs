@@ -40,7 +40,7 @@ namespace Keysight.KS6800A
         {
             try
             {
-                return await task;
+                return await task.ConfigureAwait(ContinueOnCapturedContext);
             }
             catch (HttpException e)
             {

@@ -1,6 +1,7 @@
 using Keysight.N8844A;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace CygnetPerformanceTests
@@ -8,8 +9,8 @@ namespace CygnetPerformanceTests
     public class UploadRequestBuilder
     {
         private string _datasetName;
-        private Dictionary<string, MeasurementDefinition> _measurementDefinitions = new Dictionary<string, MeasurementDefinition>();
-        private Dictionary<string, PropertyDefinition> _propertyDefinitions = new Dictionary<string, PropertyDefinition>();
+        private Dictionary<(string, string), MeasurementDefinition> _measurementDefinitions = new Dictionary<(string, string), MeasurementDefinition>();
+        private Dictionary<(string, string), PropertyDefinition> _propertyDefinitions = new Dictionary<(string, string), PropertyDefinition>();
         private List<Measurement> _measurements = new List<Measurement>();
         private List<Property> _properties = new List<Property>();
 
@@ -21,9 +22,13 @@ namespace CygnetPerformanceTests
         private void RecordProperty(string group, string name, PropertyType type, string value)
         {
             var propertyDefinition = new PropertyDefinition() { Name = name, Group = group, PropertyType = type };
-            if (!_propertyDefinitions.ContainsKey(propertyDefinition.Name))
+            if (!_propertyDefinitions.ContainsKey((group, name)))
             {
-                _propertyDefinitions[propertyDefinition.Name] = propertyDefinition;
+                _propertyDefinitions[(group, name)] = propertyDefinition;
+            }
+            else if (_propertyDefinitions[(group, name)].PropertyType != type)
+            {
+                throw new ArgumentException($"Property {name} is already recorded as {_propertyDefinitions[(group, name)].PropertyType}", nameof(type));
             }
             _properties.Add(new Keysight.N8844A.Property() { PropertyDefinitionName = propertyDefinition.Name, PropertyDefinitionGroup = propertyDefinition.Group, Value = value });
         }
@@ -55,7 +60,7 @@ namespace CygnetPerformanceTests
 
         public void RecordIntegerProperty(string propertyGroup, string propertyName, int value)
         {
-            RecordProperty(propertyGroup, propertyName, PropertyType.Integer, value.ToString());
+            RecordProperty(propertyGroup, propertyName, PropertyType.Integer, value.ToString(CultureInfo.InvariantCulture));
         }
 
         public void RecordDecimalProperty(string propertyName, double value)
@@ -65,7 +70,7 @@ namespace CygnetPerformanceTests
 
         public void RecordDecimalProperty(string propertyGroup, string propertyName, double value)
         {
-            RecordProperty(propertyGroup, propertyName, PropertyType.Decimal, value.ToString());
+            RecordProperty(propertyGroup, propertyName, PropertyType.Decimal, value.ToString(CultureInfo.InvariantCulture));
         }
 
         public void RecordDatetimeProperty(string propertyName, DateTime value)
@@ -75,7 +80,7 @@ namespace CygnetPerformanceTests
 
         public void RecordDatetimeProperty(string propertyGroup, string propertyName, DateTime value)
         {
-            RecordProperty(propertyGroup, propertyName, PropertyType.DateTime, value.ToString());
+            RecordProperty(propertyGroup, propertyName, PropertyType.DateTime, value.ToString("o", CultureInfo.InvariantCulture));
         }
 
         public void RecordVersionProperty(string propertyName, Version value)
@@ -96,9 +101,9 @@ namespace CygnetPerformanceTests
         public void RecordScalarMeasurement(string groupName, string name, double? lowerLimit, double? upperLimit, string units, double value)
         {
             var measurementDefinition = new MeasurementDefinition() { Group = groupName, Name = name, Configuration = new ScalarConfiguration() { LowerLimit = lowerLimit, UpperLimit = upperLimit, Units = units }.ToJObject() };
-            if (!_measurementDefinitions.ContainsKey(measurementDefinition.Name))
+            if (!_measurementDefinitions.ContainsKey((groupName, name)))
             {
-                _measurementDefinitions[measurementDefinition.Name] = measurementDefinition;
+                _measurementDefinitions[(groupName, name)] = measurementDefinition;
             }
             _measurements.Add(new Measurement() { MeasurementDefinitionGroup = measurementDefinition.Group, MeasurementDefinitionName = measurementDefinition.Name, Value = new ScalarMeasurement() { Value = value }.ToJObject() });
 

@@ -37,7 +37,7 @@ namespace Keysight.N8844A
 
         public T GetConfiguration<T>() where T : IMeasurementConfiguration
         {
-            return Configuration.ToObject<T>();
+            return Configuration == null ? default(T) : Configuration.ToObject<T>();
         }
 
         public void SetConfiguration<T>(T configuration) where T : IMeasurementConfiguration

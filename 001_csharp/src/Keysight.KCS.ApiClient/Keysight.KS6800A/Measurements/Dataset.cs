@@ -43,6 +43,7 @@ namespace Keysight.KS6800A
         [JsonProperty("measurementEvents", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
         public List<MeasurementEvent> MeasurementEvents { get; set; } = new List<MeasurementEvent>();
 
+        [JsonProperty("failOnError")]
         public bool FailOnError { get; set; } = true;
     }
 

@@ -29,7 +29,7 @@ namespace Keysight.KS6800A
 
         public T GetConfiguration<T>() where T : IFieldConfiguration
         {
-            return Configuration.ToObject<T>();
+            return Configuration == null ? default(T) : Configuration.ToObject<T>();
         }
 
         public void SetConfiguration<T>(T configuration) where T : IFieldConfiguration

@@ -23,13 +23,13 @@ namespace Keysight.N8844A
         [JsonProperty("height", Required = Required.Always)] 
         public int Height { get; set; }
         [JsonProperty("xMin", Required = Required.Always)] 
-        public int XMin { get; set; }
+        public double XMin { get; set; }
         [JsonProperty("yMin", Required = Required.Always)] 
-        public int YMin { get; set; }
+        public double YMin { get; set; }
         [JsonProperty("xRange", Required = Required.Always)] 
-        public int XRange { get; set; }
+        public double XRange { get; set; }
         [JsonProperty("yRange", Required = Required.Always)] 
-        public int YRange { get; set; }
+        public double YRange { get; set; }
     }
 
     [JsonObject(MemberSerialization.OptIn)]

@@ -43,7 +43,7 @@ namespace Keysight.N8844A
 
         public async Task<MeasurementRepositoryCapabilities> GetMeasurementRepositoryCapabilities()
         {
-            var versionString = await this.GetVersionAsync();
+            var versionString = await this.GetVersionAsync().ConfigureAwait(ContinueOnCapturedContext);
             var version = new Version(versionString);
             return new MeasurementRepositoryCapabilities(new string[] { "scalar", "waveform", "eye", "constellation" })
             {
@@ -63,13 +63,13 @@ namespace Keysight.N8844A
         /// <see cref="IMeasurementRepositoryClient.GetDatasetAsync"/>
         public async Task<Dataset> GetDatasetByIdAsync(int datasetId, CancellationToken? cancellationToken = null)
         {
-            string name = await GetDatasetNameFromId(datasetId, cancellationToken);
-            return await GetDatasetByNameAsync(name, cancellationToken);
+            string name = await GetDatasetNameFromId(datasetId, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
+            return await GetDatasetByNameAsync(name, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
         }
 
         private async Task<string> GetEscapedDatasetNameFromId(int datasetId, CancellationToken? cancellationToken)
         {
-            var name = await GetDatasetNameFromId(datasetId, cancellationToken);
+            var name = await GetDatasetNameFromId(datasetId, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
             return Uri.EscapeDataString(name);
         }
 
@@ -82,7 +82,7 @@ namespace Keysight.N8844A
             {
                 // If not found it might be because it doesn't exist or because the cache is not fresh, so get all
                 // the datasets (which will refresh the cache)
-                await GetDatasetsAsync(cancellationToken);
+                await GetDatasetsAsync(cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
 
                 // Try again now that the cache is fresh
                 name = _datasetsCache.GetNameFromId(datasetId);
@@ -104,7 +104,7 @@ namespace Keysight.N8844A
             {
                 // If not found it might be because it doesn't exist or because the cache is not fresh, so get all
                 // the definitions (which will refresh the cache)
-                await GetPropertyDefinitionsAsync(datasetId, cancellationToken);
+                await GetPropertyDefinitionsAsync(datasetId, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
 
                 // Try again now that the cache is fresh
                 name = _fieldDefinitionsCache.GetNameFromId(fieldId);
@@ -120,7 +120,7 @@ namespace Keysight.N8844A
         public async Task<Dataset> GetDatasetByNameAsync(string datasetName, CancellationToken? cancellationToken = null)
         {
          
-            KS6800A.DatasetMetadata? ds = await _dfdbClient.GetDatasetMetadataAsync(datasetName, cancellationToken);
+            KS6800A.DatasetMetadata? ds = await _dfdbClient.GetDatasetMetadataAsync(datasetName, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
             if (ds != null)
             {
                 _datasetsCache.Add(ds.Dataset.Name);
@@ -133,7 +133,7 @@ namespace Keysight.N8844A
         /// <see cref="IMeasurementRepositoryClient.GetDatasetsAsync"/>
         public async Task<List<Dataset>> GetDatasetsAsync(CancellationToken? cancellationToken = null)
         {
-            var payload = await _dfdbClient.GetDatasetsAsync(cancellationToken);
+            var payload = await _dfdbClient.GetDatasetsAsync(cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
             foreach (var dataset in payload)
             {
                 _datasetsCache.Add(dataset.Name);
@@ -167,9 +167,9 @@ namespace Keysight.N8844A
         public async Task<List<bool>> QueryForMeasurementExistenceByKeyAsync(int datasetId, int measurementDefinitionId, int propertyDefinitionId, IEnumerable<string> values, CancellationToken? cancellationToken = null)
         {
             List<bool> result = new List<bool>();
-            string datasetName = await GetDatasetNameFromId(datasetId, cancellationToken);
-            string fieldName = await GetFieldNameFromId(datasetId, propertyDefinitionId, cancellationToken);
-            string measFieldName = await GetFieldNameFromId(datasetId, measurementDefinitionId, cancellationToken);
+            string datasetName = await GetDatasetNameFromId(datasetId, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
+            string fieldName = await GetFieldNameFromId(datasetId, propertyDefinitionId, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
+            string measFieldName = await GetFieldNameFromId(datasetId, measurementDefinitionId, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
             foreach (string value in values)
             {
                 if (cancellationToken.HasValue && cancellationToken.Value.IsCancellationRequested)
@@ -187,7 +187,7 @@ namespace Keysight.N8844A
                             new JObject(new JProperty(measFieldName, new JObject(new JProperty("$exists", true)))))))
                 };
 
-                result.Add(await _dfdbClient.CheckMeasurementsAsync(datasetName, request, cancellationToken));
+                result.Add(await _dfdbClient.CheckMeasurementsAsync(datasetName, request, cancellationToken).ConfigureAwait(ContinueOnCapturedContext));
             }
             return result;
         }
@@ -196,8 +196,8 @@ namespace Keysight.N8844A
         /// <see cref="IMeasurementRepositoryClient.GetMeasurementDefinitionsAsync"/>
         public async Task<List<MeasurementDefinitionWithId>> GetMeasurementDefinitionsAsync(int datasetId, CancellationToken? cancellationToken = null)
         {
-            var datasetName = await GetDatasetNameFromId(datasetId, cancellationToken);
-            var metadata = await _dfdbClient.GetDatasetMetadataAsync(datasetName, cancellationToken);
+            var datasetName = await GetDatasetNameFromId(datasetId, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
+            var metadata = await _dfdbClient.GetDatasetMetadataAsync(datasetName, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
             if (metadata != null)
             {
                 AddMetadataToIdCache(metadata);
@@ -263,14 +263,14 @@ namespace Keysight.N8844A
         /// <see cref="IMeasurementRepositoryClient.GetMeasurementDefinitionByIdAsync(int, int, CancellationToken?)"/>
         public async Task<MeasurementDefinitionWithId> GetMeasurementDefinitionByIdAsync(int datasetId, int measurementDefinitionId, CancellationToken? cancellationToken = null)
         {
-            var definitions = await GetMeasurementDefinitionsAsync(datasetId, cancellationToken);
+            var definitions = await GetMeasurementDefinitionsAsync(datasetId, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
             return definitions.FirstOrDefault(md => md.Id == measurementDefinitionId);
         }
 
         /// <see cref="IMeasurementRepositoryClient.GetMeasurementDefinitionByNameAsync(int, string, string?, CancellationToken?)"/>
         public async Task<MeasurementDefinitionWithId> GetMeasurementDefinitionByNameAsync(int datasetId, string measurementDefinitionName, string? measurementDefinitionGroup = null, CancellationToken? cancellationToken = null)
         {
-            var definitions = await GetMeasurementDefinitionsAsync(datasetId, cancellationToken);
+            var definitions = await GetMeasurementDefinitionsAsync(datasetId, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
             return definitions.FirstOrDefault(md => md.Name.ToLower() == measurementDefinitionName.ToLower() && (measurementDefinitionGroup == null || md.Group?.ToLower() == measurementDefinitionGroup.ToLower()));
         }
 
@@ -278,8 +278,8 @@ namespace Keysight.N8844A
         /// <see cref="IMeasurementRepositoryClient.GetPropertyDefinitionsAsync(int, CancellationToken?)"/>
         public async Task<List<PropertyDefinitionWithId>> GetPropertyDefinitionsAsync(int datasetId, CancellationToken? cancellationToken = null)
         {
-            var datasetName = await GetDatasetNameFromId(datasetId, cancellationToken);
-            var metadata = await _dfdbClient.GetDatasetMetadataAsync(datasetName, cancellationToken);
+            var datasetName = await GetDatasetNameFromId(datasetId, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
+            var metadata = await _dfdbClient.GetDatasetMetadataAsync(datasetName, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
             if (metadata != null)
             {
                 AddMetadataToIdCache(metadata);
@@ -310,7 +310,7 @@ namespace Keysight.N8844A
         /// <see cref="IMeasurementRepositoryClient.GetPropertyDefinitionByNameAsync(int, string, string?, CancellationToken?)"/>
         public async Task<PropertyDefinitionWithId> GetPropertyDefinitionByNameAsync(int datasetId, string propertyDefinitionName, string? propertyDefinitionGroup = null, CancellationToken? cancellationToken = null)
         {
-            var definitions = await GetPropertyDefinitionsAsync(datasetId, cancellationToken);
+            var definitions = await GetPropertyDefinitionsAsync(datasetId, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
             return definitions.FirstOrDefault(md => md.Name.ToLower() == propertyDefinitionName.ToLower() && (propertyDefinitionGroup == null || md.Group?.ToLower() == propertyDefinitionGroup.ToLower()));
         }
 
@@ -318,7 +318,7 @@ namespace Keysight.N8844A
         /// <see cref="IMeasurementRepositoryClient.GetVersionAsync"/>
         public Task<string> GetVersionAsync(CancellationToken? cancellationToken = null)
         {
-            return BasicGet<string>("configuration/version", null);
+            return BasicGet<string>("configuration/version", cancellationToken);
         }
 
 
@@ -326,15 +326,15 @@ namespace Keysight.N8844A
         /// <see cref="IMeasurementRepositoryClient.CreateUpdateDatasetAsync"/>
         public async Task<DatasetUploadResponse> CreateUpdateDatasetAsync(DatasetUploadRequest request, CancellationToken? cancellationToken = null)
         {
-            var attachmentLinksMap = await UploadAttachmentsAsync(request.Attachments, cancellationToken);
+            var attachmentLinksMap = await UploadAttachmentsAsync(request.Attachments, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
 
             KS6800A.DatasetUploadRequest newRequest = ConvertDatasetUploadRequest(request, attachmentLinksMap);
-            await _dfdbClient.CreateUpdateDatasetAsync(newRequest, cancellationToken);
+            await _dfdbClient.CreateUpdateDatasetAsync(newRequest, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
 
             // Convert response back to the legacy format
-            Dataset ds = await GetDatasetByNameAsync(request.DatasetName, cancellationToken);
-            List<MeasurementDefinitionWithId>? measurements = await GetMeasurementDefinitionsAsync(ds.Id, cancellationToken);
-            List<PropertyDefinitionWithId>? properties = await GetPropertyDefinitionsAsync(ds.Id, cancellationToken);
+            Dataset ds = await GetDatasetByNameAsync(request.DatasetName, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
+            List<MeasurementDefinitionWithId>? measurements = await GetMeasurementDefinitionsAsync(ds.Id, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
+            List<PropertyDefinitionWithId>? properties = await GetPropertyDefinitionsAsync(ds.Id, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
             return new DatasetUploadResponse()
             {
                 Dataset = ds,
@@ -353,7 +353,7 @@ namespace Keysight.N8844A
             var result = new Dictionary<int, JObject>();
             foreach (var attachment in attachments)
             {
-                JObject link = await UploadAttachmentAsync(attachment, cancellationToken);
+                JObject link = await UploadAttachmentAsync(attachment, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
                 result[attachment.ReferenceId] = link;
             }
             return result;
@@ -368,7 +368,7 @@ namespace Keysight.N8844A
         {
             using (Stream stream = attachment.StreamSupplier.Invoke())
             {
-                AttachmentRecord record = await _attachmentsClient.UploadAttachmentAsync(stream, cancellationToken);
+                AttachmentRecord record = await _attachmentsClient.UploadAttachmentAsync(stream, cancellationToken).ConfigureAwait(ContinueOnCapturedContext);
                 return AttachmentRecordToLink(record);
             }
         }
@@ -402,6 +402,7 @@ namespace Keysight.N8844A
             KS6800A.DatasetUploadRequest result = new()
             {
                 DatasetName = oldRequest.DatasetName,
+                FailOnError = oldRequest.FailOnError,
                 FieldDefinitions = new List<KS6800A.FieldDefinition>(),
                 MeasurementEvents = new List<KS6800A.MeasurementEvent>()
             };
