@@ -20,15 +20,21 @@ namespace Examples
 
             var functions = new Functions();
             functions.OpenH5();
-            functions.WriteCmprssH5(file, waveform);
-            var channel = functions.ReadH5(file, "Channel 1").Single();
-            Console.WriteLine($"{channel.DataName}: {channel.DoubleData.Length} points, first values {string.Join(", ", channel.DoubleData.Take(3))} ... {channel.DoubleData[50]}");
-            var source = channel.WfmSource;
-            Console.WriteLine($"XInc {source.XInc} s, XOrg {source.XOrg}, YInc {source.YInc}, YOrg {source.YOrg}, NumPoints {source.NumPoints}, MaxBandwidth {source.MaxBandwidth}");
-            Console.WriteLine($"RawNumPts {channel.WfmSourceData.RawNumPts}, LfdSeed {channel.WfmSourceData.LfdSeed}, InfoValid {channel.WfmSourceData.InfoValid}");
-            Console.WriteLine($"clock data rate: {source.ClockDataRate} Hz");
-            Console.WriteLine("all sources in the file: " + string.Join(", ", functions.ReadH5(file, "").Select(w => w.DataName)));
-            functions.CloseH5();
+            try
+            {
+                functions.WriteCmprssH5(file, waveform);
+                var channel = functions.ReadH5(file, "Channel 1").Single();
+                Console.WriteLine($"{channel.DataName}: {channel.DoubleData.Length} points, first values {string.Join(", ", channel.DoubleData.Take(3))} ... {channel.DoubleData[50]}");
+                var source = channel.WfmSource;
+                Console.WriteLine($"XInc {source.XInc} s, XOrg {source.XOrg}, YInc {source.YInc}, YOrg {source.YOrg}, NumPoints {source.NumPoints}, MaxBandwidth {source.MaxBandwidth}");
+                Console.WriteLine($"RawNumPts {channel.WfmSourceData.RawNumPts}, LfdSeed {channel.WfmSourceData.LfdSeed}, InfoValid {channel.WfmSourceData.InfoValid}");
+                Console.WriteLine($"clock data rate: {source.ClockDataRate} Hz");
+                Console.WriteLine("all sources in the file: " + string.Join(", ", functions.ReadH5(file, "").Select(w => w.DataName)));
+            }
+            finally
+            {
+                functions.CloseH5();
+            }
         }
     }
 }

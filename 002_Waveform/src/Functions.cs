@@ -185,10 +185,20 @@ namespace HDF5RWLibrary
                 WaveformsDataSetId = H5D.create(WaveformsGroupId, WaveformSubGroupDataSetName, new H5DataTypeId(H5T.H5Type.NATIVE_SHORT), 
                     DataSpaceId, TransferPropertyListId, CreatePropertyListId, TransferPropertyListId);
             }
+            else if (WfmAttr.WfmSourceData.DataType == 2)
+            {
+                WaveformsDataSetId = H5D.create(WaveformsGroupId, WaveformSubGroupDataSetName, new H5DataTypeId(H5T.H5Type.NATIVE_LLONG),
+                    DataSpaceId, TransferPropertyListId, CreatePropertyListId, TransferPropertyListId);
+            }
+            else if (WfmAttr.WfmSourceData.DataType == 3)
+            {
+                WaveformsDataSetId = H5D.create(WaveformsGroupId, WaveformSubGroupDataSetName, new H5DataTypeId(H5T.H5Type.NATIVE_USHORT),
+                    DataSpaceId, TransferPropertyListId, CreatePropertyListId, TransferPropertyListId);
+            }
 
             #region =============Create waveform subgroup attributes...
             //Create waveform subgroup attributes...
-            CreateAttributes<int>(WfmAttr.WfmSource.eWfmType, new long[] { 1 }, SubGroupId, "WaveformType", WfmAttr.WfmSource.WaveformType);
+            CreateAttributes<int>(H5T.copy(WfmAttr.WfmSource.eWfmType), new long[] { 1 }, SubGroupId, "WaveformType", WfmAttr.WfmSource.WaveformType);
             CreateAttributes<int>(H5T.copy(H5T.H5Type.NATIVE_INT), new long[] { 1 }, SubGroupId, "Start", WfmAttr.WfmSource.Start);
             CreateAttributes<int>(H5T.copy(H5T.H5Type.NATIVE_INT), new long[] { 1 }, SubGroupId, "NumPoints", WfmAttr.WfmSource.NumPoints);
             CreateAttributes<int>(H5T.copy(H5T.H5Type.NATIVE_INT), new long[] { 1 }, SubGroupId, "NumSegments", WfmAttr.WfmSource.NumSegments);
@@ -213,7 +223,7 @@ namespace HDF5RWLibrary
                 "SavedInterpFactor", WfmAttr.WfmSource.SavedInterpFactor);
             CreateAttributes<int>(H5T.copy(H5T.H5Type.NATIVE_INT), new long[] { 1 }, SubGroupId,
                 "DisplnterpFactor", WfmAttr.WfmSource.DisplnterpFactor);
-            CreateAttributes<int>(WfmAttr.WfmSource.eInterpSettingType, new long[] { 1 },
+            CreateAttributes<int>(H5T.copy(WfmAttr.WfmSource.eInterpSettingType), new long[] { 1 },
                 SubGroupId, "InterpSetting", WfmAttr.WfmSource.InterpSetting);
             CreateAttributes<int>(H5T.copy(H5T.H5Type.NATIVE_INT), new long[] { 1 }, SubGroupId,
                 "WavAttr", WfmAttr.WfmSource.WaveAttr);
@@ -258,10 +268,23 @@ namespace HDF5RWLibrary
                 H5D.write<Int16>(WaveformsDataSetId, new H5DataTypeId(H5T.H5Type.NATIVE_SHORT), MemSpaceId, DataSpaceId,
                   TransferPropertyListId, new H5Array<Int16>(WfmAttr.i16Data));
             }
+            else if (WfmAttr.WfmSourceData.DataType == 2)
+            {
+                H5D.write<Int64>(WaveformsDataSetId, new H5DataTypeId(H5T.H5Type.NATIVE_LLONG), MemSpaceId, DataSpaceId,
+                  TransferPropertyListId, new H5Array<Int64>(WfmAttr.i64Data));
+            }
+            else if (WfmAttr.WfmSourceData.DataType == 3)
+            {
+                H5D.write<UInt16>(WaveformsDataSetId, new H5DataTypeId(H5T.H5Type.NATIVE_USHORT), MemSpaceId, DataSpaceId,
+                  TransferPropertyListId, new H5Array<UInt16>(WfmAttr.ui16Data));
+            }
 
-            //Close the data space and dataset.
+            //Close the data spaces, data type, dataset and subgroup.
             H5S.close(DataSpaceId);
+            H5S.close(MemSpaceId);
+            H5T.close(DataTypeId);
             H5D.close(WaveformsDataSetId);
+            H5G.close(SubGroupId);
             H5P.close(CreatePropertyListId);
             H5P.close(TransferPropertyListId);
         }
@@ -340,7 +363,7 @@ namespace HDF5RWLibrary
 
             if (typeof(T) == typeof(bool))
             {
-                H5A.write<bool>(AttributeId, AttributeTypeId, new H5Array<bool>(bool_val));
+                H5A.write<int>(AttributeId, AttributeTypeId, new H5Array<int>(new int[] { bool_val[0] ? 1 : 0 }));
             }
             else if (typeof(T) == typeof(int))
             {
@@ -459,7 +482,7 @@ namespace HDF5RWLibrary
 
             if (typeof(T) == typeof(bool))
             {
-                H5A.write<bool>(AttributeId, AttributeTypeId, new H5Array<bool>(bool_val));
+                H5A.write<int>(AttributeId, AttributeTypeId, new H5Array<int>(new int[] { bool_val[0] ? 1 : 0 }));
             }
             else if (typeof(T) == typeof(int))
             {
@@ -529,7 +552,7 @@ namespace HDF5RWLibrary
             WfmData.DataName = WfmProperties.DataName;
 
             //Attempt to typecast to double.
-            switch (DataType)
+            switch (WfmProperties.DataType)
             {
                 case 0:
                     WfmData.Data = (float[])WfmProperties.Data;
@@ -621,28 +644,28 @@ namespace HDF5RWLibrary
                 FileLogger.Write("Start reading all attributes.", LogType.INFOR);
 
                 #region =============Read Waveform attributes...
-                WfmAttr.WfmObj.NumWaveforms = ReadAttributes<int>(WaveformsGroupId, WaveformsObj.WfmObjAttrType.NumWaveforms, H5T.copy(H5T.H5Type.NATIVE_INT));
+                WfmAttr.WfmObj.NumWaveforms = ReadAttributeOrDefault(() => ReadAttributes<int>(WaveformsGroupId, WaveformsObj.WfmObjAttrType.NumWaveforms, H5T.copy(H5T.H5Type.NATIVE_INT)));
                 #endregion
 
                 #region =============Read Waveform source attributes...
                 WfmAttr.WfmSource.WaveformType = 1;
-                WfmAttr.WfmSource.Start = ReadAttributes<int>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.Start, H5T.copy(H5T.H5Type.NATIVE_INT));
-                WfmAttr.WfmSource.NumSegments = ReadAttributes<int>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.NumSegments, H5T.copy(H5T.H5Type.NATIVE_INT));
-                WfmAttr.WfmSource.NumPoints = ReadAttributes<int>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.NumPoints, H5T.copy(H5T.H5Type.NATIVE_INT));
-                WfmAttr.WfmSource.XDispRange = ReadAttributes<float>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.XDispRange, H5T.copy(H5T.H5Type.NATIVE_FLOAT));
-                WfmAttr.WfmSource.XDispOrigin = ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.XDispOrigin, H5T.copy(H5T.H5Type.NATIVE_DOUBLE));
-                WfmAttr.WfmSource.XInc = ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.XInc, H5T.copy(H5T.H5Type.NATIVE_DOUBLE));
-                WfmAttr.WfmSource.XOrg = ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.XOrg, H5T.copy(H5T.H5Type.NATIVE_DOUBLE));
+                WfmAttr.WfmSource.Start = ReadAttributeOrDefault(() => ReadAttributes<int>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.Start, H5T.copy(H5T.H5Type.NATIVE_INT)));
+                WfmAttr.WfmSource.NumSegments = ReadAttributeOrDefault(() => ReadAttributes<int>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.NumSegments, H5T.copy(H5T.H5Type.NATIVE_INT)));
+                WfmAttr.WfmSource.NumPoints = ReadAttributeOrDefault(() => ReadAttributes<int>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.NumPoints, H5T.copy(H5T.H5Type.NATIVE_INT)));
+                WfmAttr.WfmSource.XDispRange = ReadAttributeOrDefault(() => ReadAttributes<float>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.XDispRange, H5T.copy(H5T.H5Type.NATIVE_FLOAT)));
+                WfmAttr.WfmSource.XDispOrigin = ReadAttributeOrDefault(() => ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.XDispOrigin, H5T.copy(H5T.H5Type.NATIVE_DOUBLE)));
+                WfmAttr.WfmSource.XInc = ReadAttributeOrDefault(() => ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.XInc, H5T.copy(H5T.H5Type.NATIVE_DOUBLE)));
+                WfmAttr.WfmSource.XOrg = ReadAttributeOrDefault(() => ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.XOrg, H5T.copy(H5T.H5Type.NATIVE_DOUBLE)));
                 WfmAttr.WfmSource.XUnits = "second";
-                WfmAttr.WfmSource.YDispRange = ReadAttributes<float>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.YDispRange, H5T.copy(H5T.H5Type.NATIVE_FLOAT));
-                WfmAttr.WfmSource.YDispOrigin = ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.YDispOrigin, H5T.copy(H5T.H5Type.NATIVE_DOUBLE));
-                WfmAttr.WfmSource.YInc = ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.YInc, H5T.copy(H5T.H5Type.NATIVE_DOUBLE));
-                WfmAttr.WfmSource.YOrg = ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.YOrg, H5T.copy(H5T.H5Type.NATIVE_DOUBLE));
+                WfmAttr.WfmSource.YDispRange = ReadAttributeOrDefault(() => ReadAttributes<float>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.YDispRange, H5T.copy(H5T.H5Type.NATIVE_FLOAT)));
+                WfmAttr.WfmSource.YDispOrigin = ReadAttributeOrDefault(() => ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.YDispOrigin, H5T.copy(H5T.H5Type.NATIVE_DOUBLE)));
+                WfmAttr.WfmSource.YInc = ReadAttributeOrDefault(() => ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.YInc, H5T.copy(H5T.H5Type.NATIVE_DOUBLE)));
+                WfmAttr.WfmSource.YOrg = ReadAttributeOrDefault(() => ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.YOrg, H5T.copy(H5T.H5Type.NATIVE_DOUBLE)));
                 WfmAttr.WfmSource.YUnits = "Volt";
-                WfmAttr.WfmSource.MinBandwidth = ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.MinBandwidth, H5T.copy(H5T.H5Type.NATIVE_DOUBLE));
-                WfmAttr.WfmSource.MaxBandwidth = ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.MaxBandwidth, H5T.copy(H5T.H5Type.NATIVE_DOUBLE));
-                WfmAttr.WfmSource.WaveAttr = ReadAttributes<int>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.WavAttr, H5T.copy(H5T.H5Type.NATIVE_INT));
-                WfmAttr.WfmSource.Count = ReadAttributes<int>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.Count, H5T.copy(H5T.H5Type.NATIVE_INT));
+                WfmAttr.WfmSource.MinBandwidth = ReadAttributeOrDefault(() => ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.MinBandwidth, H5T.copy(H5T.H5Type.NATIVE_DOUBLE)));
+                WfmAttr.WfmSource.MaxBandwidth = ReadAttributeOrDefault(() => ReadAttributes<double>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.MaxBandwidth, H5T.copy(H5T.H5Type.NATIVE_DOUBLE)));
+                WfmAttr.WfmSource.WaveAttr = ReadAttributeOrDefault(() => ReadAttributes<int>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.WavAttr, H5T.copy(H5T.H5Type.NATIVE_INT)));
+                WfmAttr.WfmSource.Count = ReadAttributeOrDefault(() => ReadAttributes<int>(WaveformSubGroupId, WaveformSource.WfmSourceAttrType.Count, H5T.copy(H5T.H5Type.NATIVE_INT)));
                 #endregion
             }
             catch (H5AopenException exc)
@@ -679,15 +702,15 @@ namespace HDF5RWLibrary
             try
             {
                 #region =============Read Waveform source data attributes...
-                WfmAttr.WfmSourceData.LfdSeed = ReadAttributes<uint>(DataSetId, WaveformSourceData.WfmSourceDataType.LfdSeed, H5T.copy(H5T.H5Type.NATIVE_UINT));
-                WfmAttr.WfmSourceData.StartIndex = ReadAttributes<uint>(DataSetId, WaveformSourceData.WfmSourceDataType.StartIndex, H5T.copy(H5T.H5Type.NATIVE_UINT));
-                WfmAttr.WfmSourceData.DataType = ReadAttributes<int>(DataSetId, WaveformSourceData.WfmSourceDataType.DataType, H5T.copy(H5T.H5Type.NATIVE_INT));
-                WfmAttr.WfmSourceData.DecMode = ReadAttributes<int>(DataSetId, WaveformSourceData.WfmSourceDataType.DecMode, H5T.copy(H5T.H5Type.NATIVE_INT));
-                WfmAttr.WfmSourceData.PktSize = ReadAttributes<int>(DataSetId, WaveformSourceData.WfmSourceDataType.PktSize, H5T.copy(H5T.H5Type.NATIVE_INT));
-                WfmAttr.WfmSourceData.RawNumPts = ReadAttributes<int>(DataSetId, WaveformSourceData.WfmSourceDataType.RawNumPts, H5T.copy(H5T.H5Type.NATIVE_INT));
-                WfmAttr.WfmSourceData.ReductionAllowed = ReadAttributes<bool>(DataSetId, WaveformSourceData.WfmSourceDataType.ReductionAllowed, H5T.copy(H5T.H5Type.NATIVE_HBOOL));
-                WfmAttr.WfmSourceData.MemConIntlvMode = ReadAttributes<int>(DataSetId, WaveformSourceData.WfmSourceDataType.MemConIntlvMode, H5T.copy(H5T.H5Type.NATIVE_INT));
-                WfmAttr.WfmSourceData.InfoValid = ReadAttributes<bool>(DataSetId, WaveformSourceData.WfmSourceDataType.InfoValid, H5T.copy(H5T.H5Type.NATIVE_HBOOL));
+                WfmAttr.WfmSourceData.LfdSeed = ReadAttributeOrDefault(() => ReadAttributes<uint>(DataSetId, WaveformSourceData.WfmSourceDataType.LfdSeed, H5T.copy(H5T.H5Type.NATIVE_UINT)));
+                WfmAttr.WfmSourceData.StartIndex = ReadAttributeOrDefault(() => ReadAttributes<uint>(DataSetId, WaveformSourceData.WfmSourceDataType.StartIndex, H5T.copy(H5T.H5Type.NATIVE_UINT)));
+                WfmAttr.WfmSourceData.DataType = ReadAttributeOrDefault(() => ReadAttributes<int>(DataSetId, WaveformSourceData.WfmSourceDataType.DataType, H5T.copy(H5T.H5Type.NATIVE_INT)));
+                WfmAttr.WfmSourceData.DecMode = ReadAttributeOrDefault(() => ReadAttributes<int>(DataSetId, WaveformSourceData.WfmSourceDataType.DecMode, H5T.copy(H5T.H5Type.NATIVE_INT)));
+                WfmAttr.WfmSourceData.PktSize = ReadAttributeOrDefault(() => ReadAttributes<int>(DataSetId, WaveformSourceData.WfmSourceDataType.PktSize, H5T.copy(H5T.H5Type.NATIVE_INT)));
+                WfmAttr.WfmSourceData.RawNumPts = ReadAttributeOrDefault(() => ReadAttributes<int>(DataSetId, WaveformSourceData.WfmSourceDataType.RawNumPts, H5T.copy(H5T.H5Type.NATIVE_INT)));
+                WfmAttr.WfmSourceData.ReductionAllowed = ReadAttributeOrDefault(() => ReadAttributes<bool>(DataSetId, WaveformSourceData.WfmSourceDataType.ReductionAllowed, H5T.copy(H5T.H5Type.NATIVE_HBOOL)));
+                WfmAttr.WfmSourceData.MemConIntlvMode = ReadAttributeOrDefault(() => ReadAttributes<int>(DataSetId, WaveformSourceData.WfmSourceDataType.MemConIntlvMode, H5T.copy(H5T.H5Type.NATIVE_INT)));
+                WfmAttr.WfmSourceData.InfoValid = ReadAttributeOrDefault(() => ReadAttributes<bool>(DataSetId, WaveformSourceData.WfmSourceDataType.InfoValid, H5T.copy(H5T.H5Type.NATIVE_HBOOL)));
                 #endregion
             }
             catch (H5AopenException exc)
@@ -714,6 +737,26 @@ namespace HDF5RWLibrary
             #endregion
             #endregion
             WFMAttr = WfmAttr;
+        }
+
+        /// <summary>
+        /// Read one attribute; a missing or unreadable one is logged and keeps its default value,
+        /// so that the attributes after it are still read.
+        /// </summary>
+        /// <typeparam name="T">Completed data type.</typeparam>
+        /// <param name="Read">Reads the attribute.</param>
+        /// <returns>Attribute data, or the default value.</returns>
+        private T ReadAttributeOrDefault<T>(Func<T> Read)
+        {
+            try
+            {
+                return Read();
+            }
+            catch (Exception exc)
+            {
+                FileLogger.Write(exc.Message, LogType.INFOR);
+                return default(T);
+            }
         }
 
         private void ReadFrameInfo(H5GroupId WaveformsGroupId, out string Model, out string Serial, out string Date)
@@ -812,6 +855,7 @@ namespace HDF5RWLibrary
 
             H5PropertyListId AccessPropertyListId = H5P.create(H5P.PropertyListClass.ATTRIBUTE_ACCESS);
             H5AttributeId AttributeId = H5A.open(GroupId, AttributeName, AccessPropertyListId);
+            H5P.close(AccessPropertyListId);
             if (typeof(T) == typeof(bool))
             {
                 H5A.read<bool>(AttributeId, AttributeTypeId, new H5Array<bool>(bool_val));
@@ -836,6 +880,8 @@ namespace HDF5RWLibrary
             {
                 H5A.read<byte>(AttributeId, AttributeTypeId, new H5Array<byte>(str_val));
             }
+            H5A.close(AttributeId);
+            H5T.close(AttributeTypeId);
 
             object returnVal = null;
             if (typeof(T) == typeof(bool))
@@ -939,6 +985,8 @@ namespace HDF5RWLibrary
             {
                 H5A.read<byte>(AttributeId, AttributeTypeId, new H5Array<byte>(str_val));
             }
+            H5A.close(AttributeId);
+            H5T.close(AttributeTypeId);
 
             object returnVal = null;
             if (typeof(T) == typeof(bool))
@@ -1155,6 +1203,11 @@ namespace HDF5RWLibrary
                 isIntegerCheck = H5T.equal(type_id, data_converted1);
                 isULongCheck = H5T.equal(type_id, data_converted2);
                 isUShortCheck = H5T.equal(type_id, data_converted3);
+                H5T.close(type_id);
+                H5T.close(data_converted);
+                H5T.close(data_converted1);
+                H5T.close(data_converted2);
+                H5T.close(data_converted3);
             }
 
             if (WfmProperties != null)
@@ -1268,6 +1321,7 @@ namespace HDF5RWLibrary
                         }
                         break;
                 }
+                WfmProperties.DataType = DataType;
             }
             return WfmProperties;
         }
@@ -1338,45 +1392,60 @@ namespace HDF5RWLibrary
             //Waveforms group path.
             string WAVEFORMS_GP = "/Waveforms";
 
-            //Open waveforms group.
-            H5GroupId WaveformsGroupId = H5G.open(FileId, WAVEFORMS_GP);
-            FileLogger.Write("Waveform group opened.", LogType.INFOR);
-
             //Returns all valid list of source to read h5.
             List<WfmProperties> listOfWfmProperties = new List<WfmProperties>();
+            H5GroupId WaveformsGroupId = null;
+            try
+            {
+                //Open waveforms group.
+                WaveformsGroupId = H5G.open(FileId, WAVEFORMS_GP);
+                FileLogger.Write("Waveform group opened.", LogType.INFOR);
 
-            //Get waveful source to read.
-            WfmProperties WfmProperties = new WfmProperties();
-            if (string.IsNullOrEmpty(Source))
-            {
-                //Get all valid waveform source to read.
-                listOfWfmProperties = GetValidWfmProperties(WAVEFORMS_GP, WaveformsGroupId);
-            }
-            else
-            {
-                //Get the method source only that wanted.
-                WfmProperties = GetWfmPropertiesMethod(Source, WAVEFORMS_GP, WaveformsGroupId);
-                if (WfmProperties != null)
+                //Get waveful source to read.
+                WfmProperties WfmProperties = new WfmProperties();
+                if (string.IsNullOrEmpty(Source))
                 {
-                    listOfWfmProperties.Add(WfmProperties);
+                    //Get all valid waveform source to read.
+                    listOfWfmProperties = GetValidWfmProperties(WAVEFORMS_GP, WaveformsGroupId);
+                }
+                else
+                {
+                    //Get the method source only that wanted.
+                    WfmProperties = GetWfmPropertiesMethod(Source, WAVEFORMS_GP, WaveformsGroupId);
+                    if (WfmProperties != null)
+                    {
+                        listOfWfmProperties.Add(WfmProperties);
+                    }
+                }
+
+                List<WaveformAttr> WfmData = new List<WaveformAttr>();
+                //Read values.
+                #region =========Read values.
+                foreach (WfmProperties item in listOfWfmProperties)
+                {
+                    WfmData.Add(ReadWaveformProperties(item));
+                    FileLogger.Write("Waveform property retrieved completed.", LogType.INFOR);
+                }
+                #endregion
+
+                return WfmData;
+            }
+            finally
+            {
+                //Close all process.
+                foreach (WfmProperties item in listOfWfmProperties)
+                {
+                    H5T.close(item.DataTypeId);
+                    H5S.close(item.DataSpaceId);
+                    H5D.close(item.DataSetId);
+                    H5G.close(item.WfmDataGroupId);
+                }
+                H5F.close(FileId);
+                if (WaveformsGroupId != null)
+                {
+                    H5G.close(WaveformsGroupId);
                 }
             }
-
-            List<WaveformAttr> WfmData = new List<WaveformAttr>();
-            //Read values.
-            #region =========Read values.
-            foreach (WfmProperties item in listOfWfmProperties)
-            {
-                WfmData.Add(ReadWaveformProperties(item));
-                FileLogger.Write("Waveform property retrieved completed.", LogType.INFOR);
-            }
-            #endregion
-
-            //Close all process.
-            H5F.close(FileId);
-            H5G.close(WaveformsGroupId);
-
-            return WfmData;
         }
 
         /// <summary>
@@ -1457,8 +1526,8 @@ namespace HDF5RWLibrary
 
         private double FindClkEdge(double[] DigitalSignalData, double SampleInterval)
         {
-            //Set mean to 0.
-            double Mean = 0;
+            //Mean of the data.
+            double Mean = DigitalSignalData.Average();
 
             //Normalize the digital data to the mean of 0.
             List<double> DigitalSignalDataNorm = new List<double>();

@@ -332,10 +332,10 @@ namespace HDF5DotNet
             return new H5DataTypeId(Native.Check(H5Tcopy(NativeId(type)), "H5Tcopy " + type));
         }
 
-        /// <summary>Copies the data type of a dataset.</summary>
-        public static H5DataTypeId copy(H5DataSetId dataSet)
+        /// <summary>Copies a data type, or the data type of a dataset.</summary>
+        public static H5DataTypeId copy(H5Id typeOrDataSet)
         {
-            return new H5DataTypeId(Native.Check(H5Tcopy(dataSet.Id), "H5Tcopy"));
+            return new H5DataTypeId(Native.Check(H5Tcopy(typeOrDataSet.Id), "H5Tcopy"));
         }
 
         public static void close(H5DataTypeId type)

@@ -60,15 +60,25 @@ namespace Tests.Waveform
             Assert.Equal(2e6, r.ClockDataRate); // zero crossings every half period of 500 ns
             Assert.Equal("second", StringAttribute("/Waveforms/Channel 1", "XUnits"));
             Assert.Equal("Volt", StringAttribute("/Waveforms/Channel 1", "YUnits"));
+
+            // Reading and writing leave the file closed and the waveform whole, so it can be written there again.
+            _functions.WriteCmprssH5(_file, written);
+            Assert.Equal(written.Data, Assert.Single(_functions.ReadH5(_file, "Channel 1")).Data);
         }
 
         private string StringAttribute(string group, string name)
         {
             var file = H5F.open(_file, H5F.OpenMode.ACC_RDONLY);
+            var groupId = H5G.open(file, group);
+            var attribute = H5A.open(groupId, name);
             var type = H5T.copy(H5T.H5Type.C_S1);
             H5T.setSize(type, 40);
             var bytes = new byte[40];
-            H5A.read(H5A.open(H5G.open(file, group), name), type, new H5Array<byte>(bytes));
+            H5A.read(attribute, type, new H5Array<byte>(bytes));
+            H5T.close(type);
+            H5A.close(attribute);
+            H5G.close(groupId);
+            H5F.close(file);
             return System.Text.Encoding.ASCII.GetString(bytes).TrimEnd('\0');
         }
 
@@ -79,10 +89,40 @@ namespace Tests.Waveform
 
             Assert.Equal(new[] { "Memory 2" }, _functions.ReadH5(_file, "").Select(w => w.DataName));
             Assert.Empty(_functions.ReadH5(_file, "Channel 3"));
+
+            // A float and an int16 source in one file; the int16 one lacks the Start attribute but has its Y scaling.
+            var file = H5F.create(_file, H5F.CreateMode.ACC_TRUNC);
+            var waveforms = H5G.create(file, "/Waveforms");
+            var space = H5S.create_simple(1, new long[] { 2 });
+            var (floatType, shortType, doubleType) = (new H5DataTypeId(H5T.H5Type.NATIVE_FLOAT), new H5DataTypeId(H5T.H5Type.NATIVE_SHORT), new H5DataTypeId(H5T.H5Type.NATIVE_DOUBLE));
+            H5G.close(H5G.create(waveforms, "Channel 1"));
+            var channel2 = H5G.create(waveforms, "Channel 2");
+            var floats = H5D.create(waveforms, "Channel 1/Channel 1Data", floatType, space);
+            var shorts = H5D.create(waveforms, "Channel 2/Channel 2Data", shortType, space);
+            H5D.write(floats, floatType, new H5Array<float>(new[] { 0.5f, -0.5f }));
+            H5D.write(shorts, shortType, new H5Array<short>(new short[] { 10, -10 }));
+            var scalar = H5S.create(H5S.H5SClass.SCALAR);
+            foreach (var (name, value) in new[] { ("YInc", 0.25), ("YOrg", 1.0) })
+            {
+                var attribute = H5A.create(channel2, name, doubleType, scalar);
+                H5A.write(attribute, doubleType, new H5Array<double>(new[] { value }));
+                H5A.close(attribute);
+            }
+            H5D.close(floats);
+            H5D.close(shorts);
+            H5G.close(channel2);
+            H5G.close(waveforms);
+            H5S.close(space);
+            H5S.close(scalar);
+            H5F.close(file);
+
+            var both = _functions.ReadH5(_file, "");
+            Assert.Equal(new[] { 0.5, -0.5 }, both[0].DoubleData);
+            Assert.Equal(new[] { 3.5, -1.5 }, both[1].DoubleData);
         }
 
         [Fact]
-        public void Int16DataIsScaledByYIncAndYOrg()
+        public void IntegerDataIsScaledByYIncAndYOrg()
         {
             var written = SquareWave("Channel 2", 200);
             written.WfmSourceData.DataType = 1;
@@ -94,6 +134,24 @@ namespace Tests.Waveform
             Assert.Equal(written.i16Data, read.i16Data);
             Assert.Equal(written.i16Data.Select(v => v * 0.01 - 0.5), read.DoubleData);
             Assert.Equal(1, read.WfmSourceData.DataType);
+
+            var wide = SquareWave("Channel 3", 200);
+            wide.WfmSourceData.DataType = 2;
+            wide.i64Data = Enumerable.Range(0, 200).Select(i => (long)i * 1000).ToArray();
+            _functions.WriteCmprssH5(_file, wide);
+            var readWide = Assert.Single(_functions.ReadH5(_file, "Channel 3"));
+            Assert.Equal(wide.i64Data, readWide.i64Data);
+            Assert.Equal(wide.i64Data.Select(v => v * 0.01 - 0.5), readWide.DoubleData);
+
+            // Unsigned data from 0.5 V to 1.3 V: the clock rate comes from the crossings of its mean.
+            var unsigned = SquareWave("Channel 4", 200);
+            unsigned.WfmSourceData.DataType = 3;
+            unsigned.ui16Data = Enumerable.Range(0, 200).Select(i => (ushort)(i % 100 < 50 ? 180 : 100)).ToArray();
+            _functions.WriteCmprssH5(_file, unsigned);
+            var readUnsigned = Assert.Single(_functions.ReadH5(_file, "Channel 4"));
+            Assert.Equal(unsigned.ui16Data, readUnsigned.ui16Data);
+            Assert.Equal(3, readUnsigned.WfmSourceData.DataType);
+            Assert.Equal(2e6, readUnsigned.WfmSource.ClockDataRate);
         }
     }
 }

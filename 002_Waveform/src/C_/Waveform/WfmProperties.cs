@@ -13,6 +13,7 @@ namespace HDF5RWLibrary.Waveform
         public object ArrayData { get; set; }
         public object Data { get; set; }
         public string DataName { get; set; }
+        internal int DataType { get; set; }
 
         public WfmProperties() { }
         public WfmProperties(H5GroupId groupId, H5DataSetId dataSetId, H5DataSpaceId dataSpaceId, H5DataTypeId dataTypeId, long[] size, H5Array<float> arrayData)
