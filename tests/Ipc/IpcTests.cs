@@ -142,6 +142,7 @@ namespace Tests.Ipc
         public void RegistryHearsOfEveryServiceAndOfDispose()
         {
             var registry = new RecordingRegistry();
+            int port;
             using (var server = LoopbackServer(Server.DYNAMIC_PORT, registry))
             {
                 server.AddSimpleService("a", args => args);
@@ -149,11 +150,12 @@ namespace Tests.Ipc
                 server.AddSimpleService("c", args => args);
                 server.RemoveService("c", ZendaLixServiceType.Simple);
                 server.Start();
+                port = server.Port;
             }
             Assert.Equal(new[]
             {
                 "register a Simple 0", "register b ServerSideStreaming 0", "register c Simple 0", "remove c Simple",
-                "remove a Simple", "remove b ServerSideStreaming"
+                $"register a Simple {port}", $"register b ServerSideStreaming {port}", "remove a Simple", "remove b ServerSideStreaming"
             }, registry.Calls);
         }
 

@@ -361,6 +361,20 @@ namespace Keysight.ZendaLix
                 }
 
                 Running = true;
+
+                // In dynamic port mode the services were registered before the port was known, so register them
+                // again with the port the server is listening on.
+                if (DynamicPortMode)
+                {
+                    foreach (var serviceName in ServiceFunctions.Keys)
+                    {
+                        ServiceRegistry.Register(serviceName, ZendaLixServiceType.Simple, Port);
+                    }
+                    foreach (var serviceName in ServerSideStreamingFunctions.Keys)
+                    {
+                        ServiceRegistry.Register(serviceName, ZendaLixServiceType.ServerSideStreaming, Port);
+                    }
+                }
             }
         }
 
