@@ -12,8 +12,7 @@ namespace Keysight.N8844A
 
         public String GetNameFromId(int id)
         {
-            var name = (String)null;
-            if (_idsToNames.TryGetValue(id, out name))
+            if (_idsToNames.TryGetValue(id, out var name))
             {
                 return name;
             }
@@ -22,8 +21,7 @@ namespace Keysight.N8844A
 
         public int GetIdFromName(String name)
         {
-            var id = -1;
-            if (_namesToIds.TryGetValue(name.ToLower(), out id))
+            if (_namesToIds.TryGetValue(name.ToLower(), out var id))
             {
                 return id;
             }

@@ -45,7 +45,7 @@ namespace Keysight.N8844A
         {
             var versionString = await this.GetVersionAsync().ConfigureAwait(ContinueOnCapturedContext);
             var version = new Version(versionString);
-            return new MeasurementRepositoryCapabilities(new string[] { "scalar", "waveform", "eye", "constellation" })
+            return new MeasurementRepositoryCapabilities(new string[] { MeasurementTypes.Scalar, MeasurementTypes.Waveform, MeasurementTypes.Eye, MeasurementTypes.Constellation })
             {
                 Version=versionString,
                 SupportsAnalysis = true,
@@ -76,8 +76,7 @@ namespace Keysight.N8844A
         private async Task<string> GetDatasetNameFromId(int datasetId, CancellationToken? cancellationToken)
         {
             // Ensure the cache is populated (1st try to pull it from the cache)
-            string? name;
-            name = _datasetsCache.GetNameFromId(datasetId);
+            string? name = _datasetsCache.GetNameFromId(datasetId);
             if (name == null)
             {
                 // If not found it might be because it doesn't exist or because the cache is not fresh, so get all
@@ -98,8 +97,7 @@ namespace Keysight.N8844A
         private async Task<string> GetFieldNameFromId(int datasetId, int fieldId, CancellationToken? cancellationToken)
         {
             // Ensure the cache is populated (1st try to pull it from the cache)
-            string? name;
-            name = _fieldDefinitionsCache.GetNameFromId(fieldId);
+            string? name = _fieldDefinitionsCache.GetNameFromId(fieldId);
             if (name == null)
             {
                 // If not found it might be because it doesn't exist or because the cache is not fresh, so get all
@@ -526,7 +524,7 @@ namespace Keysight.N8844A
 
         private string ConvertMeasurementTypeToFieldType(string measurementType)
         {
-            if (measurementType.ToLowerInvariant() == "scalar")
+            if (measurementType.ToLowerInvariant() == MeasurementTypes.Scalar)
             {
                 // Even though all measurement magnitudes are sent as a 'double'
                 // we call the field type 'scalar' instead of 'double'
@@ -542,7 +540,7 @@ namespace Keysight.N8844A
             {
                 // Even though all measurement magnitudes are sent as a 'double'
                 // we call the field type 'scalar' instead of 'double'
-                return "scalar";
+                return MeasurementTypes.Scalar;
             }
             // for eye/constellation/waveform types
             return fieldType;

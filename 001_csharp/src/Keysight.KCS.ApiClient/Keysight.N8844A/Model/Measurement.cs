@@ -59,7 +59,7 @@ namespace Keysight.N8844A
         /// </summary>
         public T GetValue<T>() where T : IMeasurementValue
         {
-            return (Value.ToObject<T>());
+            return Value.ToObject<T>();
         }
     }
 }

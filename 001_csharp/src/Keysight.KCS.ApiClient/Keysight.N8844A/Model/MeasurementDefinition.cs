@@ -23,7 +23,7 @@ namespace Keysight.N8844A
         /// Gets or Sets MeasurementType
         /// </summary>
         [JsonProperty("measurementType", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
-        public string MeasurementType { get; set; } = "scalar";
+        public string MeasurementType { get; set; } = MeasurementTypes.Scalar;
         /// <summary>
         /// Gets or Sets Configuration
         /// </summary>
