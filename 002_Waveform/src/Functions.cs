@@ -34,13 +34,8 @@ namespace HDF5RWLibrary
         /// <param name="FileTypeDataSetName">File type dataset name.</param>
         private void CreateFileTypeGroup(int RANK, H5GroupId FileTypeGroupId, string FileTypeDataSetName)
         {
-            //List the dimensions of the array to store.
-            long[] dims = new long[RANK];
-            dims[0] = 1;
-
             //Set the values to store.
-            byte[] data = new byte[16];
-            data = System.Text.Encoding.ASCII.GetBytes("Agilent Waveform");
+            byte[] data = System.Text.Encoding.ASCII.GetBytes("Agilent Waveform");
 
             //Create the dataspace for the array.
             H5DataSpaceId DataSpaceId = H5S.create(H5S.H5SClass.SCALAR);
@@ -67,12 +62,7 @@ namespace HDF5RWLibrary
 
         private void CreateFrameGroup(int RANK, H5GroupId FrameGroupId, string FrameDataSetName, string model, string serial, string date)
         {
-            //List the dimensions of the array to store.
-            long[] dims = new long[RANK];
-            dims[0] = 1;
-
             //Set the values to store.
-            byte[] data = new byte[46];
             if (model.Length < 12)
             {
                 int Quotient = 12 - model.Length;
@@ -97,7 +87,7 @@ namespace HDF5RWLibrary
                     date += " ";
                 }
             }
-            data = System.Text.Encoding.ASCII.GetBytes(model + serial + date);
+            byte[] data = System.Text.Encoding.ASCII.GetBytes(model + serial + date);
 
             //Create the dataspace for the array.
             H5DataSpaceId DataSpaceId = H5S.create(H5S.H5SClass.SCALAR);
@@ -352,7 +342,6 @@ namespace HDF5RWLibrary
             }
             else if (typeof(T) == typeof(string))
             {
-                str_val = new byte[15];
                 H5T.setSize(AttributeTypeId, 40);
                 str_val = System.Text.Encoding.ASCII.GetBytes(Value.PadRight(40, (char)0));
             }
@@ -471,7 +460,6 @@ namespace HDF5RWLibrary
             }
             else if (typeof(T) == typeof(string))
             {
-                str_val = new byte[15];
                 H5T.setSize(AttributeTypeId, 40);
                 str_val = System.Text.Encoding.ASCII.GetBytes(Value.PadRight(40, (char)0));
             }
@@ -561,7 +549,7 @@ namespace HDF5RWLibrary
                         WfmData.DoubleData = new double[WfmData.Data.Length];
                         for (int i = 0; i < WfmData.DoubleData.Length; i++)
                         {
-                            WfmData.DoubleData[i] = (double)WfmData.Data[i];
+                            WfmData.DoubleData[i] = WfmData.Data[i];
                         }
                     }
                     WfmData.WfmSourceData.DataType = 0;                    
@@ -574,7 +562,7 @@ namespace HDF5RWLibrary
 
                         for (int i = 0; i < WfmData.DoubleData.Length; i++)
                         {
-                            WfmData.DoubleData[i] = (double)WfmData.i16Data[i];
+                            WfmData.DoubleData[i] = WfmData.i16Data[i];
                             WfmData.DoubleData[i] = ((WfmData.DoubleData[i] - 0) * WfmData.WfmSource.YInc) + WfmData.WfmSource.YOrg;
                         }
                     }
@@ -588,7 +576,7 @@ namespace HDF5RWLibrary
 
                         for (int i = 0; i < WfmData.DoubleData.Length; i++)
                         {
-                            WfmData.DoubleData[i] = (double)WfmData.i64Data[i];
+                            WfmData.DoubleData[i] = WfmData.i64Data[i];
                             WfmData.DoubleData[i] = ((WfmData.DoubleData[i] - 0) * WfmData.WfmSource.YInc) + WfmData.WfmSource.YOrg;
                         }
                     }
@@ -602,7 +590,7 @@ namespace HDF5RWLibrary
 
                         for (int i = 0; i < WfmData.DoubleData.Length; i++)
                         {
-                            WfmData.DoubleData[i] = (double)WfmData.ui16Data[i];
+                            WfmData.DoubleData[i] = WfmData.ui16Data[i];
                             WfmData.DoubleData[i] = ((WfmData.DoubleData[i] - 0) * WfmData.WfmSource.YInc) + WfmData.WfmSource.YOrg;
                         }
                     }
@@ -818,8 +806,6 @@ namespace HDF5RWLibrary
         }
         private T ReadAttributes<T>(H5GroupId GroupId, string AttributeName, H5DataTypeId AttributeTypeId)
         {
-            long[] Dims = new long[] { 1 };
-
             bool[] bool_val = null;
             int[] int32_val = null;
             uint[] uint32_val = null;
@@ -925,8 +911,6 @@ namespace HDF5RWLibrary
         }
         private T ReadAttributes<T>(H5DataSetId DataSetId, string AttributeName, H5DataTypeId AttributeTypeId)
         {
-            long[] Dims = new long[] { 1 };
-
             bool[] bool_val = null;
             int[] int32_val = null;
             uint[] uint32_val = null;
@@ -1029,9 +1013,7 @@ namespace HDF5RWLibrary
             H5GroupId SubGroupId = null;
             try
             {
-                string SourceVar = Source;
-                string WAVEFORM_GP = string.Format("{0}/{1}/{1}Data", WAVEFORMS_GP, SourceVar);
-                SubGroupId = H5G.open(WaveformsGroupId, SourceVar);
+                SubGroupId = H5G.open(WaveformsGroupId, Source);
             }
             catch (H5GopenException)
             {
@@ -1047,8 +1029,7 @@ namespace HDF5RWLibrary
             {
                 try
                 {
-                    string SourceVar = Source;
-                    string WAVEFORM_GP = string.Format("{0}/{1}/{1}Data", WAVEFORMS_GP, SourceVar);
+                    string WAVEFORM_GP = string.Format("{0}/{1}/{1}Data", WAVEFORMS_GP, Source);
                     DataSetId = H5D.open(WaveformsGroupId, WAVEFORM_GP);
                 }
                 catch (H5DopenException)
@@ -1125,30 +1106,30 @@ namespace HDF5RWLibrary
             }
             Size = HSize;
 
-            object FloatNi16Data = null;
-            object FloatNi16ArrayData = null;
+            object TypedData = null;
+            object TypedArrayData = null;
             if (typeof(T) == typeof(float))
             {
-                FloatNi16Data = FloatData;
-                FloatNi16ArrayData = FloatArrayData;
+                TypedData = FloatData;
+                TypedArrayData = FloatArrayData;
             }
             else if (typeof(T) == typeof(Int16))
             {
-                FloatNi16Data = i16Data;
-                FloatNi16ArrayData = i16ArrayData;
+                TypedData = i16Data;
+                TypedArrayData = i16ArrayData;
             }
             else if (typeof(T) == typeof(Int64))
             {
-                FloatNi16Data = i64Data;
-                FloatNi16ArrayData = i64ArrayData;
+                TypedData = i64Data;
+                TypedArrayData = i64ArrayData;
             }
             else if (typeof(T) == typeof(UInt16))
             {
-                FloatNi16Data = ui16Data;
-                FloatNi16ArrayData = ui16ArrayData;
+                TypedData = ui16Data;
+                TypedArrayData = ui16ArrayData;
             }
-            DataArray = (T[])FloatNi16Data;
-            ArrayData = (H5Array<T>)FloatNi16ArrayData;
+            DataArray = (T[])TypedData;
+            ArrayData = (H5Array<T>)TypedArrayData;
         }
 
         private H5Array<T> ReadData<T>(H5DataSetId DataSetId, H5DataTypeId DataTypeId, H5Array<T> ArrayData)
@@ -1177,8 +1158,8 @@ namespace HDF5RWLibrary
 
             long[] Size;
             bool isfloatCheck = false;
-            bool isIntegerCheck = false;
-            bool isULongCheck = false;
+            bool isShortCheck = false;
+            bool isLongCheck = false;
             bool isUShortCheck = false;
 
             //Find dataset that wanted filter.
@@ -1195,19 +1176,19 @@ namespace HDF5RWLibrary
 
                 //Whether try to read as float, short, long and ushort data types.
                 H5DataTypeId type_id = H5T.copy(DataSetId);
-                H5DataTypeId data_converted = H5T.copy(H5T.H5Type.NATIVE_FLOAT);
-                H5DataTypeId data_converted1 = H5T.copy(H5T.H5Type.NATIVE_SHORT);
-                H5DataTypeId data_converted2 = H5T.copy(H5T.H5Type.NATIVE_LLONG);
-                H5DataTypeId data_converted3 = H5T.copy(H5T.H5Type.NATIVE_USHORT);
-                isfloatCheck = H5T.equal(type_id, data_converted);
-                isIntegerCheck = H5T.equal(type_id, data_converted1);
-                isULongCheck = H5T.equal(type_id, data_converted2);
-                isUShortCheck = H5T.equal(type_id, data_converted3);
+                H5DataTypeId FloatTypeId = H5T.copy(H5T.H5Type.NATIVE_FLOAT);
+                H5DataTypeId ShortTypeId = H5T.copy(H5T.H5Type.NATIVE_SHORT);
+                H5DataTypeId LongTypeId = H5T.copy(H5T.H5Type.NATIVE_LLONG);
+                H5DataTypeId UShortTypeId = H5T.copy(H5T.H5Type.NATIVE_USHORT);
+                isfloatCheck = H5T.equal(type_id, FloatTypeId);
+                isShortCheck = H5T.equal(type_id, ShortTypeId);
+                isLongCheck = H5T.equal(type_id, LongTypeId);
+                isUShortCheck = H5T.equal(type_id, UShortTypeId);
                 H5T.close(type_id);
-                H5T.close(data_converted);
-                H5T.close(data_converted1);
-                H5T.close(data_converted2);
-                H5T.close(data_converted3);
+                H5T.close(FloatTypeId);
+                H5T.close(ShortTypeId);
+                H5T.close(LongTypeId);
+                H5T.close(UShortTypeId);
             }
 
             if (WfmProperties != null)
@@ -1216,11 +1197,11 @@ namespace HDF5RWLibrary
                 {
                     DataType = 0;
                 }
-                else if (isIntegerCheck)
+                else if (isShortCheck)
                 {
                     DataType = 1;
                 }
-                else if (isULongCheck)
+                else if (isLongCheck)
                 {
                     DataType = 2;
                 }
@@ -1251,7 +1232,7 @@ namespace HDF5RWLibrary
                         }
                         break;
                     case false:
-                        switch (isIntegerCheck)
+                        switch (isShortCheck)
                         {
                             case true:
                                 try
@@ -1273,7 +1254,7 @@ namespace HDF5RWLibrary
                                 }
                                 break;
                             case false:
-                                switch (isULongCheck)
+                                switch (isLongCheck)
                                 {
                                     case true:
                                         try
@@ -1375,7 +1356,7 @@ namespace HDF5RWLibrary
             listOfWfmProperties.Add(WfmProperties10);
             listOfWfmProperties.Add(WfmProperties11);
             listOfWfmProperties.Add(WfmProperties12);
-            return listOfWfmProperties = CheckNull(listOfWfmProperties);
+            return CheckNull(listOfWfmProperties);
         }
 
         /// <summary>
@@ -1496,14 +1477,13 @@ namespace HDF5RWLibrary
         
         public void WriteCmprssH5(string FilePath, WaveformAttr WfmAttr)
         {
-            double[] Data = WfmAttr.DoubleData;
             string WAVEFORMS_GP = "/Waveforms";
-            string WaveForm_SubGrp_DataSet_Values = WfmAttr.DataName;
-            string WAVEFORM_GP = string.Format("{0}/{1}/{1}Data", WAVEFORMS_GP, WaveForm_SubGrp_DataSet_Values);
+            string WaveformSubGroupName = WfmAttr.DataName;
+            string WAVEFORM_GP = string.Format("{0}/{1}/{1}Data", WAVEFORMS_GP, WaveformSubGroupName);
 
             H5FileId FileId = CreateFileID(FilePath);
             H5GroupId WaveformsGroupId = H5G.create(FileId, WAVEFORMS_GP);
-            CreateWaveformsGroup(1, WaveformsGroupId, WaveForm_SubGrp_DataSet_Values, WAVEFORM_GP, WfmAttr);
+            CreateWaveformsGroup(1, WaveformsGroupId, WaveformSubGroupName, WAVEFORM_GP, WfmAttr);
             H5F.close(FileId);
             H5G.close(WaveformsGroupId);
         }

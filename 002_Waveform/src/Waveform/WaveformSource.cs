@@ -41,23 +41,21 @@ namespace HDF5RWLibrary.Waveform
             short value;
 
             // Initialize Waveform Type
-            H5DataTypeId temp = H5T.create(H5T.CreateClass.ENUM, 2);
-            value = 0; H5T.enumInsert(temp, "UNKNOWN", ref value);
-            value = 1; H5T.enumInsert(temp, "NORMAL", ref value);
-            value = 2; H5T.enumInsert(temp, "PEAK_DETECT", ref value);
-            value = 3; H5T.enumInsert(temp, "AVERAGE", ref value);
-            eWfmType = temp;
+            eWfmType = H5T.create(H5T.CreateClass.ENUM, 2);
+            value = 0; H5T.enumInsert(eWfmType, "UNKNOWN", ref value);
+            value = 1; H5T.enumInsert(eWfmType, "NORMAL", ref value);
+            value = 2; H5T.enumInsert(eWfmType, "PEAK_DETECT", ref value);
+            value = 3; H5T.enumInsert(eWfmType, "AVERAGE", ref value);
 
             // Initialize Interpolation Type
-            H5DataTypeId temp1 = H5T.create(H5T.CreateClass.ENUM, 2);
-            value = 0; H5T.enumInsert(temp1, "INTERP_OFF", ref value);
-            value = 1; H5T.enumInsert(temp1, "INTERP_AUTO", ref value);
-            value = 2; H5T.enumInsert(temp1, "INTERP_1", ref value);
-            value = 3; H5T.enumInsert(temp1, "INTERP_2", ref value);
-            value = 4; H5T.enumInsert(temp1, "INTERP_4", ref value);
-            value = 5; H5T.enumInsert(temp1, "INTERP_8", ref value);
-            value = 6; H5T.enumInsert(temp1, "INTERP_16", ref value);
-            eInterpSettingType = temp1;
+            eInterpSettingType = H5T.create(H5T.CreateClass.ENUM, 2);
+            value = 0; H5T.enumInsert(eInterpSettingType, "INTERP_OFF", ref value);
+            value = 1; H5T.enumInsert(eInterpSettingType, "INTERP_AUTO", ref value);
+            value = 2; H5T.enumInsert(eInterpSettingType, "INTERP_1", ref value);
+            value = 3; H5T.enumInsert(eInterpSettingType, "INTERP_2", ref value);
+            value = 4; H5T.enumInsert(eInterpSettingType, "INTERP_4", ref value);
+            value = 5; H5T.enumInsert(eInterpSettingType, "INTERP_8", ref value);
+            value = 6; H5T.enumInsert(eInterpSettingType, "INTERP_16", ref value);
         }
 
         public WaveformSource()
