@@ -26,7 +26,7 @@ namespace Keysight.Ccl.Licensing.Api.Device
                 throw new ArgumentNullException("attributeExpression");
             }
 
-            backend = new global::bn(deviceHandle);
+            backend = new global::DeviceBackend(deviceHandle);
             licenseRequestFileLocation = Path.Combine(DataDirectory, GetId(Process.GetCurrentProcess()) + "-" + Guid.NewGuid().ToString("N") + ".lic");
             ResolveIdentifiers(true);
         }
@@ -37,7 +37,7 @@ namespace Keysight.Ccl.Licensing.Api.Device
         /// <param name="version">The lowest version to return, or null for all.</param>
         internal IReadOnlyCollection<string> GetValidFeatures(string version)
         {
-            return backend.b(version);
+            return backend.GetValidFeatures(version);
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Keysight.Ccl.Licensing.Api.Device
             {
                 throw new InvalidOperationException(string.Format("The license file {0} cannot be installed on this device: {1}.", licenseFile.FileName, status));
             }
-            backend.a(licenseFile.Contents);
+            backend.Install(licenseFile.Contents);
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace Keysight.Ccl.Licensing.Api.Device
         /// <summary>A random nonce of the length the device expects.</summary>
         internal byte[] CreateNonce()
         {
-            byte[] nonce = new byte[backend.c().NonceLength];
+            byte[] nonce = new byte[backend.GetCapabilities().NonceLength];
             RandomNumberGenerator.Fill(nonce);
             return nonce;
         }

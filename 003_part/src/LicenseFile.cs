@@ -4,21 +4,21 @@ using Keysight.Ccl.Licensing.Api.Device;
 
 internal sealed class LicenseFile
 {
-    private bt contents;
+    private LicenseText contents;
     private string fileName;
     private DeviceLicenseInstallationStatus installationStatus;
 
     public LicenseFile(string text, string fileName)
-        : this(new bt(text), fileName)
+        : this(new LicenseText(text), fileName)
     {
     }
 
-    internal LicenseFile(bs file)
-        : this(file, file.a().Name)
+    internal LicenseFile(DiskLicenseFile file)
+        : this(file, file.GetFileInfo().Name)
     {
     }
 
-    internal LicenseFile(bt contents, string fileName)
+    internal LicenseFile(LicenseText contents, string fileName)
     {
         if (contents == null)
         {
@@ -40,19 +40,19 @@ internal sealed class LicenseFile
         get { return installationStatus; }
     }
 
-    internal bt Contents
+    internal LicenseText Contents
     {
         get { return contents; }
     }
 
     internal DeviceLicenseInstallationStatus ComputeStatus(DeviceIdentifiers deviceIdentifiers)
     {
-        DeviceLicenseInstallationStatus status = contents.d().Count != 0
+        DeviceLicenseInstallationStatus status = contents.GetFeatures().Count != 0
             ? DeviceLicenseInstallationStatus.Ok
             : DeviceLicenseInstallationStatus.NoFeatures;
 
         StringDictionary licenseDeviceIdentifiers = new StringDictionary();
-        foreach (bq feature in contents.d())
+        foreach (LicenseFeature feature in contents.GetFeatures())
         {
             status |= ValidateFeature(feature, licenseDeviceIdentifiers, deviceIdentifiers);
         }
@@ -60,7 +60,7 @@ internal sealed class LicenseFile
         return status;
     }
 
-    internal static DeviceLicenseInstallationStatus ValidateFeature(bq featureDefinition, StringDictionary licenseDeviceIdentifiers, DeviceIdentifiers deviceIdentifiers)
+    internal static DeviceLicenseInstallationStatus ValidateFeature(LicenseFeature featureDefinition, StringDictionary licenseDeviceIdentifiers, DeviceIdentifiers deviceIdentifiers)
     {
         if (featureDefinition == null)
         {
@@ -71,20 +71,20 @@ internal sealed class LicenseFile
             throw new ArgumentNullException("licenseDeviceIdentifiers");
         }
 
-        DeviceLicenseInstallationStatus status = string.IsNullOrWhiteSpace(((bv)featureDefinition).b("SIGN"))
+        DeviceLicenseInstallationStatus status = string.IsNullOrWhiteSpace(featureDefinition.GetAttribute("SIGN"))
             ? DeviceLicenseInstallationStatus.NotSigned
             : DeviceLicenseInstallationStatus.Ok;
 
-        if (!bx.b(featureDefinition))
+        if (!DeviceBinding.IsDeviceBound(featureDefinition))
         {
             return status | DeviceLicenseInstallationStatus.NotDeviceFeature;
         }
-        if (bx.c(featureDefinition))
+        if (DeviceBinding.IsMalformed(featureDefinition))
         {
             return status | DeviceLicenseInstallationStatus.UnsupportedFormat;
         }
 
-        StringDictionary binding = bx.a(featureDefinition);
+        StringDictionary binding = DeviceBinding.GetBinding(featureDefinition);
         if (binding["DI"] != "0")
         {
             return status | DeviceLicenseInstallationStatus.UnsupportedFormat;
@@ -147,6 +147,6 @@ internal sealed class LicenseFile
             return installationStatus;
         }
 
-        return ComputeStatus(client.backend.f());
+        return ComputeStatus(client.backend.GetLastIdentifiers());
     }
 }

@@ -22,7 +22,7 @@ namespace Keysight.Ccl.Licensing.Api.Device
     {
         internal static readonly string DataDirectory;
         internal readonly bool unsafeMode;
-        internal global::bn backend;
+        internal global::DeviceBackend backend;
         private static object lockForTmp;
         private string licenseRequestFileLocation;
 
@@ -95,10 +95,10 @@ namespace Keysight.Ccl.Licensing.Api.Device
         /// </summary>
         public IDeviceHandle Handle
         {
-            get { return backend.a(); }
+            get { return backend.GetHandle(); }
         }
 
-        internal global::bn Wrapper
+        internal global::DeviceBackend Wrapper
         {
             get { return backend; }
         }
@@ -145,13 +145,13 @@ namespace Keysight.Ccl.Licensing.Api.Device
 
             global::SignatureValidator.VerifyAssembly(Assembly.GetCallingAssembly(), global::SignatureValidator.SignatureCheckOptions.Strict);
 
-            IReadOnlyCollection<string> f;
-            using (var c = new DeviceClient(deviceHandle, attributeExpression))
+            IReadOnlyCollection<string> features;
+            using (var client = new DeviceClient(deviceHandle, attributeExpression))
             {
-                f = c.GetValidFeatures(version);
+                features = client.GetValidFeatures(version);
             }
 
-            return f;
+            return features;
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace Keysight.Ccl.Licensing.Api.Device
         /// <returns>A text explanation of the success or failure of the feature remove operation.</returns>
         public string RemoveFeature(string feature, string minimumVersionToKeep)
         {
-            return backend.a(feature, minimumVersionToKeep);
+            return backend.RemoveFeature(feature, minimumVersionToKeep);
         }
 
         /// <summary>
@@ -225,9 +225,9 @@ namespace Keysight.Ccl.Licensing.Api.Device
                 throw new ArgumentNullException("licenseFile");
             }
 
-            global::bs d = new global::bs(licenseFile.FullName, false);
+            global::DiskLicenseFile file = new global::DiskLicenseFile(licenseFile.FullName, false);
 
-            Install(deviceClients, new LicenseFile(d));
+            Install(deviceClients, new LicenseFile(file));
         }
 
         private void VerifyUnsafe()
@@ -240,63 +240,63 @@ namespace Keysight.Ccl.Licensing.Api.Device
 
         internal static ICollection<IDeviceIO> GetDeviceIO(Action<string> loadBackOutPath)
         {
-            return global::bn.a(loadBackOutPath);
+            return global::DeviceBackend.FindDeviceIO(loadBackOutPath);
         }
 
-        internal DeviceIdentifiers ResolveIdentifiers(bool forceUpateFromHelper)
+        internal DeviceIdentifiers ResolveIdentifiers(bool forceUpdateFromHelper)
         {
-            DeviceIdentifiers x = backend.f();
+            DeviceIdentifiers identifiers = backend.GetLastIdentifiers();
 
             // no need to call helper if we have parsed it in the past and the helper was not supposed to return a signed result
-            if (forceUpateFromHelper || x == null || (!unsafeMode && ((DeviceSerializableSigned)x).Signature == null))
+            if (forceUpdateFromHelper || identifiers == null || (!unsafeMode && ((DeviceSerializableSigned)identifiers).Signature == null))
             {
                 byte[] nonce = null;
                 if (!unsafeMode)
                 {
                     nonce = this.CreateNonce();
                 }
-                x = backend.a(nonce);
+                identifiers = backend.ReadIdentifiers(nonce);
                 if (!unsafeMode)
                 {
-                    DeviceCapabilities dc = backend.c();
-                    global::by.a(x, dc.PublicKey, dc.NonceLength, nonce);
+                    DeviceCapabilities capabilities = backend.GetCapabilities();
+                    global::DeviceIdentifierVerifier.Verify(identifiers, capabilities.PublicKey, capabilities.NonceLength, nonce);
                 }
             }
-            return x;
+            return identifiers;
         }
 
         internal long SaveLicenseFile()
         {
             Directory.CreateDirectory(DataDirectory);
-            string d;
-            if (backend.d())
+            string request;
+            if (backend.CanRequestLicense())
             {
-                d = backend.j();
+                request = backend.GetLicenseRequest();
             }
             else
             {
-                d = null;
+                request = null;
             }
 
-            if (d == null)
+            if (request == null)
             {
-                global::bs.a(licenseRequestFileLocation);
+                global::DiskLicenseFile.WriteEmptyRequest(licenseRequestFileLocation);
             }
-            else if (d != null)
+            else if (request != null)
             {
-                global::bs.a(licenseRequestFileLocation, d);
+                global::DiskLicenseFile.WriteRequest(licenseRequestFileLocation, request);
             }
 
-            int k;
-            if (d == null)
+            int length;
+            if (request == null)
             {
-                k = -1;
+                length = -1;
             }
             else
             {
-                k = Encoding.UTF8.GetBytes(d).Length;
+                length = Encoding.UTF8.GetBytes(request).Length;
             }
-            return k;
+            return length;
         }
 
         private static string GetId(Process p)

@@ -4,11 +4,11 @@ using System.Globalization;
 /// <summary>
 /// A license feature: "FEATURE|INCREMENT name vendor version expiry count" followed by its attributes.
 /// </summary>
-internal class bq : bv
+internal class LicenseFeature : LicenseLine
 {
     private readonly string[] fields;
 
-    internal bq(string line)
+    internal LicenseFeature(string line)
         : base(line)
     {
         Text = line;

@@ -5,13 +5,13 @@ using System.Text.RegularExpressions;
 /// <summary>
 /// License text parsed into its FEATURE and INCREMENT lines; a line ending in '\' continues on the next.
 /// </summary>
-internal class bt
+internal class LicenseText
 {
     private static readonly Regex continuation = new Regex(@"\\[ \t]*\r?\n");
     private static readonly Regex featureLine = new Regex(@"^(FEATURE|INCREMENT)\s", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-    private readonly List<bq> features = new List<bq>();
+    private readonly List<LicenseFeature> features = new List<LicenseFeature>();
 
-    internal bt(string text)
+    internal LicenseText(string text)
     {
         if (text == null)
         {
@@ -23,13 +23,13 @@ internal class bt
             string trimmed = line.Trim();
             if (featureLine.IsMatch(trimmed))
             {
-                features.Add(new bq(trimmed));
+                features.Add(new LicenseFeature(trimmed));
             }
         }
     }
 
     /// <summary>The features of the license.</summary>
-    internal IReadOnlyCollection<bq> d()
+    internal IReadOnlyCollection<LicenseFeature> GetFeatures()
     {
         return features;
     }

@@ -5,12 +5,12 @@ using System.Text.RegularExpressions;
 /// <summary>
 /// The KEY=value and KEY="value" attributes of a license line.
 /// </summary>
-internal class bv
+internal class LicenseLine
 {
     private static readonly Regex attribute = new Regex("([A-Za-z_][A-Za-z0-9_]*)=(\"([^\"]*)\"|\\S+)", RegexOptions.CultureInvariant);
     private readonly Dictionary<string, string> attributes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-    internal bv(string text)
+    internal LicenseLine(string text)
     {
         foreach (Match match in attribute.Matches(text))
         {
@@ -19,7 +19,7 @@ internal class bv
     }
 
     /// <summary>The value of an attribute, or null when the line has none.</summary>
-    internal string b(string key)
+    internal string GetAttribute(string key)
     {
         string value;
         return attributes.TryGetValue(key, out value) ? value : null;

@@ -6,9 +6,9 @@ using Keysight.Ccl.Licensing.Api.Device;
 /// <summary>
 /// Checks the device's signed identifiers against its public key and the nonce it was given.
 /// </summary>
-internal static class by
+internal static class DeviceIdentifierVerifier
 {
-    internal static void a(DeviceIdentifiers identifiers, byte[] publicKey, int nonceLength, byte[] nonce)
+    internal static void Verify(DeviceIdentifiers identifiers, byte[] publicKey, int nonceLength, byte[] nonce)
     {
         if (identifiers.Signature == null || nonce == null || nonce.Length != nonceLength)
         {

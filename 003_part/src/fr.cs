@@ -1,7 +1,7 @@
 using System;
 using System.Security;
 
-namespace ud
+namespace ModuleLoading
 {
     [Serializable]
     class Exception : System.Exception
