@@ -90,7 +90,7 @@ internal class MonitorLock : IDisposable
             this.isAcquired = false;
         }
     }
-    protected virtual void Dispose2([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
         if (disposing)
         {
@@ -99,7 +99,7 @@ internal class MonitorLock : IDisposable
     }
     public void Dispose()
     {
-        Dispose2(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 }
