@@ -114,7 +114,7 @@ internal class MonitorLock : IDisposable
         }
     }
 
-    protected virtual void Dispose3(bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (disposing)
         {
@@ -124,7 +124,7 @@ internal class MonitorLock : IDisposable
 
     public void Dispose()
     {
-        Dispose3(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 }

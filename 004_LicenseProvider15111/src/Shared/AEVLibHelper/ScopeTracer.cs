@@ -28,7 +28,7 @@ internal class ScopeTracer : IDisposable
     }
     #region IDisposable Members
     /// <summary>Free unmanaged resources.</summary>
-    protected virtual void Dispose4(bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (disposing)
         {
@@ -42,8 +42,8 @@ internal class ScopeTracer : IDisposable
     /// </summary>
     public void Dispose()
     {
-        // Do not change this code. Put cleanup code in Dispose4(bool disposing) above.
-        Dispose4(true);
+        // Do not change this code. Put cleanup code in Dispose(bool disposing) above.
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
     #endregion
