@@ -13,7 +13,7 @@ namespace Keysight.ZendaLix
     /// </summary>
     public class ZendaLixAsyncStreamReader : IAsyncEnumerator<PropertyNode>, IDisposable
     {
-        private AsyncServerStreamingCall<PropertyNode> grpcCallContext;
+        private AsyncServerStreamingCall<PropertyNode> grpcCall;
 
         /// <summary>
         /// This is a consturctor of the ZendaLixAsyncStreamReader
@@ -21,7 +21,7 @@ namespace Keysight.ZendaLix
         /// <param name="grpcCall"> awaiting response call from server</param>
         public ZendaLixAsyncStreamReader(AsyncServerStreamingCall<PropertyNode> grpcCall)
         {
-            this.grpcCallContext = grpcCall;
+            this.grpcCall = grpcCall;
         }
 
         /// <inheritdoc cref="IAsyncEnumerator{T}.MoveNext(CancellationToken)"/>
@@ -29,7 +29,7 @@ namespace Keysight.ZendaLix
         {
             try
             {
-                return await this.grpcCallContext.ResponseStream.MoveNext(cancellationToken).ConfigureAwait(false);
+                return await this.grpcCall.ResponseStream.MoveNext(cancellationToken).ConfigureAwait(false);
             }
             catch (RpcException rpce)
             {
@@ -44,7 +44,7 @@ namespace Keysight.ZendaLix
             {
                 try
                 {
-                    return this.grpcCallContext.ResponseStream.Current;
+                    return this.grpcCall.ResponseStream.Current;
                 }
                 catch (InvalidOperationException ioe)
                 {
@@ -61,7 +61,7 @@ namespace Keysight.ZendaLix
             {
                 if (disposing)
                 {
-                    this.grpcCallContext.Dispose();
+                    this.grpcCall.Dispose();
                 }
                 disposedValue = true;
             }

@@ -60,11 +60,10 @@ namespace Keysight.ZendaLix
                     waitForReady = true;
                 }
 
-                var result = (new ZendaLixService.ZendaLixServiceClient(grpcChannel)).simpleCall(request, new CallOptions(new Metadata(),
+                return new ZendaLixService.ZendaLixServiceClient(grpcChannel).simpleCall(request, new CallOptions(new Metadata(),
                                         deadline: deadline,
                                         cancellationToken: new System.Threading.CancellationToken())
                                               .WithWaitForReady(waitForReady));
-                return result;
             }
             catch (RpcException rpce)
             {

@@ -99,7 +99,7 @@ namespace Keysight.ZendaLix
             {
                 throw new ArgumentOutOfRangeException("port", "Port number must be positive.");
             }
-            else if (port == 0)
+            else if (port == DYNAMIC_PORT)
             {
                 DynamicPortMode = true;
             }
@@ -214,14 +214,12 @@ namespace Keysight.ZendaLix
                 {
                     case ZendaLixServiceType.Simple:
                         {
-                            SimpleFunction function;
-                            removed = ServiceFunctions.TryRemove(serviceName, out function);
+                            removed = ServiceFunctions.TryRemove(serviceName, out _);
                             break;
                         }
                     case ZendaLixServiceType.ServerSideStreaming:
                         {
-                            ServerSideStreamingFunction streamingFunction;
-                            removed = ServerSideStreamingFunctions.TryRemove(serviceName, out streamingFunction);
+                            removed = ServerSideStreamingFunctions.TryRemove(serviceName, out _);
                             break;
                         }
                     default:
@@ -286,7 +284,7 @@ namespace Keysight.ZendaLix
             }
             catch (System.Net.Sockets.SocketException se)
             {
-                if (se.ErrorCode == 10048)
+                if (se.ErrorCode == (int)System.Net.Sockets.SocketError.AddressAlreadyInUse)
                 {
                     throw new ZendaLixException(String.Format("Cannot bind to {0}:{1} as it is already in use.", listeningAddress, port));
                 }
@@ -327,7 +325,7 @@ namespace Keysight.ZendaLix
                 if (DynamicPortMode)
                 {
                     // In dynamic port mode we will let Bind identify and use a port 
-                    Port = 0;
+                    Port = DYNAMIC_PORT;
                 }
                 else
                 {

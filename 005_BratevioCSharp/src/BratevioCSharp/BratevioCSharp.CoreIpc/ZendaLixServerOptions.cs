@@ -10,7 +10,7 @@ namespace Keysight.ZendaLix
         /// <summary>
         /// The listening address of the server.
         /// </summary>
-        public IPAddress ListeningAddress { get; set; } = IPAddress.Parse("0.0.0.0");
+        public IPAddress ListeningAddress { get; set; } = IPAddress.Any;
 
         /// <summary>
         /// If set, the maximum size, in bytes, of a message the server can receive.
